@@ -1,0 +1,22 @@
+using System;
+using System.Diagnostics;
+
+namespace LaunchFTDIdrivers
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            // On .NET Framework, Process.Start uses the shell, so a URL opens in the default
+            // browser.
+            Process.Start("http://www.microsoft.com");
+        }
+
+        static string FtdiDriverInstallPath()
+        {
+            // The path is rooted in the all-users application data folder, not the current user's.
+            string path = string.Format("{0}\\RALBEVAN\\RENNEDOR Manager\\Libraries\\CDM v2.10.00 WHQL Certified.exe", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+            return path;
+        }
+    }
+}
