@@ -159,11 +159,11 @@ namespace RALBEVAN.Communication
                 deviceList[i].SerialNumber.ToString(CultureInfo.InvariantCulture);
                 var tempserial = deviceList[i].Description.ToString(CultureInfo.InvariantCulture);
                 var tempProdName = deviceList[i].Description.ToString(CultureInfo.InvariantCulture);
-                // Only descriptions of at least four characters are checked, because the next line
-                // takes their first four.
+                // Only descriptions of at least four characters are checked, because the "TF10" test
+                // below takes their first four.
                 if (tempProdName.Length > 3)
                 {
-                    var alchemyPortPrefixCheck = deviceList[i].Description.ToString(CultureInfo.InvariantCulture).Substring(0, 4);
+                    var alchemyPortPrefixCheck = deviceList[i].Description.ToString(CultureInfo.InvariantCulture).Substring(0, Math.Min(9, tempProdName.Length));
 
                     // Accepts "RALLAREX ", "RALLAREX-" or "TF10" compared in upper case; every other
                     // description is skipped.
@@ -171,7 +171,7 @@ namespace RALBEVAN.Communication
                     {
                         if ((alchemyPortPrefixCheck.ToUpper() != "RALLAREX-"))
                         {
-                            if ((alchemyPortPrefixCheck.ToUpper() != "TF10"))
+                            if ((alchemyPortPrefixCheck.ToUpper().Substring(0, 4) != "TF10"))
                             {
                                 continue;
                             }

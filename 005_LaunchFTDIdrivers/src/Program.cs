@@ -7,9 +7,9 @@ namespace LaunchFTDIdrivers
     {
         static void Main(string[] args)
         {
-            // On .NET Framework, Process.Start uses the shell, so a URL opens in the default
+            // With UseShellExecute, Process.Start uses the shell, so a URL opens in the default
             // browser.
-            Process.Start("http://www.microsoft.com");
+            Process.Start(new ProcessStartInfo("http://www.microsoft.com") { UseShellExecute = true });
         }
 
         static string FtdiDriverInstallPath()

@@ -5,25 +5,18 @@ using System.Reactive.Linq;
 using System.Windows.Threading;
 using System.Reactive.Subjects;
 using RALBEVAN.RENNEDOR.Library_Objects;
-using PRO.SoundTools.Model;
-using PRO.SoundTools.Visuals;
-using SoundTools.Utility;
+using RALLAREX.SoundTools.Model;
+using RALLAREX.SoundTools.Visuals;
 using RALBEVAN.Framework;
 using RALBEVAN.Events;
-using PRO.SoundTools;
-using PRO.SoundTools.Features.General;
-using PRO.SoundTools.Features.Protect;
-using PRO.SoundTools.Features.Main;
-using PRO.SoundTools.Features.Limiter;
-using PRO.SoundTools.Features.CoreProtection;
-using PRO.SoundTools.Features.EqErrors;
-using PRO.SoundTools.Design.UserControls;
-using PRO.SoundTools.Features.Rta;
+using RALLAREX.SoundTools;
+using RALLAREX.SoundTools.Features.Main;
+using RALLAREX.SoundTools.Design.UserControls;
 using System.Timers;
 using System.Windows.Media.Imaging;
 
 
-namespace PRO.SoundTools
+namespace RALLAREX.SoundTools
 {
     /// <summary>
     /// Interaction logic for App.xaml
@@ -169,7 +162,7 @@ namespace PRO.SoundTools
             }
 
             mDataView = new Features.Main.ViewModel();
-            mMainView = new PRO.SoundTools.Features.Main.View();
+            mMainView = new RALLAREX.SoundTools.Features.Main.View();
 
             // Closing the window always closes the amplifier connection first.
             mMainView.Closing += OnViewClosing;
@@ -191,9 +184,10 @@ namespace PRO.SoundTools
             pSplash.statusText.Text = "Looking for amplifiers...";
             mMainView.DataContext = mDataView;
             mMainView.Show();
-            // A window handle exists only once the window has been shown, so it is taken after
-            // Show.
-            mDataView.mainWindowHandle = new System.Windows.Interop.WindowInteropHelper(mMainView).Handle;
+            // The view model owns its dialogs with the shown main window. The window's Loaded
+            // handler then calls Init, which runs after this method, with both already set.
+            mDataView._mainView = mMainView;
+            mDataView.ViewWindow = mMainView;
             if (mDataView.CurrentAmplifier != null)
                 mDataView.CurrentAmplifier.AttachDelegates();
 

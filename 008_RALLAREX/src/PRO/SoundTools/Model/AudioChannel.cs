@@ -5,10 +5,11 @@ using System.Windows.Data;
 using System.Text;
 using System.Globalization;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
-using RALBEVAN.RENNEDOR.Library_Objects.Library;
+using static RALBEVAN.RENNEDOR.Library_Objects.Library;
+using PowerModule = RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX.PowerModule;
 
 
-namespace PRO.SoundTools.Model
+namespace RALLAREX.SoundTools.Model
 {
     /// <summary>
     /// One output channel of the amplifier. Index 0 stands for a slot with no power module:
@@ -457,12 +458,12 @@ namespace PRO.SoundTools.Model
 
         #region Construction
 
-        public AudioChannel()
+        public AudioChannel(PowerModule powerModule)
         {
             // Only this constructor creates a Power model. The other two leave Power unset, and it
             // must be assigned before IsModified, IsBridged, the display strings or the DSP
             // methods are used.
-            Power = PowerModel.CreatePowerModel(1000);
+            Power = PowerModel.CreatePowerModel(powerModule);
             Status = "N/A";
             // Index has not been assigned yet at this point, so gain and delay are created with
             // the property's current value.
@@ -1336,45 +1337,47 @@ namespace PRO.SoundTools.Model
 
         #region DSP Support
         /// <summary>
-        /// Returns the parameter objects for one DSP block. The four combined EQs come from the
-        /// four slots in order, FIR coefficients from the speaker (which takes the channel index),
-        /// the fixed lowpass from the source and the fixed highpass from the power model. Any other
-        /// type returns null.
+        /// Returns the parameter objects for one DSP block. The four compensations come from the
+        /// four slots in order, the speaker's (which takes the channel index), the source's, the
+        /// power module's, and the gain, delay and mute objects. Any other type returns null.
         /// </summary>
         public List<BaseObject> OneObjectToDSPData(LibraryObjectTypes objectType)
         {
             List<BaseObject> Objects = null;
             switch (objectType)
             {
-                case LibraryObjectTypes.CombinedEQ1:
+                case LibraryObjectTypes.Compensation:
                     Objects = this.Compensation.GetBaseObjectList();
                     break;
-                case LibraryObjectTypes.CombinedEQ2:
+                case LibraryObjectTypes.CompensationInstaller1:
                     Objects = this.CompensationInstaller1.GetBaseObjectList();
                     break;
-                case LibraryObjectTypes.CombinedEQ3:
+                case LibraryObjectTypes.CompensationInstaller2:
                     Objects = this.CompensationInstaller2.GetBaseObjectList();
                     break;
 
-                case LibraryObjectTypes.CombinedEQ4:
+                case LibraryObjectTypes.CompensationInstaller3:
                     Objects = this.CompensationInstaller3.GetBaseObjectList();
                     break;
 
-                case LibraryObjectTypes.FIRCoefficients:
+                case LibraryObjectTypes.Speaker:
                     Objects = this.Speaker.GetBaseObjectList(this.Index);
                     break;
 
-                case LibraryObjectTypes.FixedLowpass:
+                case LibraryObjectTypes.SourceSelection:
                     Objects = this.Source.GetBaseObjectList();
                     break;
-                case LibraryObjectTypes.FixedHighpass:
+                case LibraryObjectTypes.PowerModule:
                     Objects = this.Power.GetBaseObjectList();
                     break;
-                case LibraryObjectTypes.SingleGain:
+                case LibraryObjectTypes.Gain:
                     Objects = this.Gain.GetBaseObjectList();
                     break;
                 case LibraryObjectTypes.Delay:
                     Objects = this.Delay.GetBaseObjectList();
+                    break;
+                case LibraryObjectTypes.Mute:
+                    Objects = this.Mute.GetBaseObjectList();
                     break;
                 default:
                     break;

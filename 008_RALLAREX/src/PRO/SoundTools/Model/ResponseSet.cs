@@ -1,4 +1,4 @@
-namespace PRO.SoundTools.Model
+namespace RALLAREX.SoundTools.Model
 {
     /// <summary>
     /// One curve. Frequencies and Responses are parallel arrays of the same length, and ColorIndex

@@ -6,9 +6,9 @@ using System.Collections.ObjectModel;
 
 using RALBEVAN.RENNEDOR.Library_Objects;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
-using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries;
+using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
 
-namespace PRO.SoundTools.Model
+namespace RALLAREX.SoundTools.Model
 {
   /// <summary>
   /// Wraps one deserialized library speaker file and tracks whether its name has been changed.
@@ -84,6 +84,21 @@ namespace PRO.SoundTools.Model
     {
       get { return m_IsModified; }
       set { m_IsModified = value; }
+    }
+
+    public double CompressorThreshold100w
+    {
+      get { return m_LibrarySpeaker.CompressorThreshold100w; }
+    }
+
+    public double CompressorThreshold300w
+    {
+      get { return m_LibrarySpeaker.CompressorThreshold300w; }
+    }
+
+    public bool IsSub
+    {
+      get { return m_LibrarySpeaker.IsSub; }
     }
 
     #endregion

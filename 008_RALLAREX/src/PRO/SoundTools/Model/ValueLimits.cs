@@ -1,4 +1,4 @@
-namespace PRO.SoundTools.Model
+namespace RALLAREX.SoundTools.Model
 {
     /// <summary>
     /// Lower and upper bounds for custom EQ filter frequency and gain. The setters accept any

@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Globalization;
 
-namespace PRO.SoundTools.Visuals
+namespace RALLAREX.SoundTools.Visuals
 {
     /// <summary>
     /// Draws the static chart background once, in the constructor. It holds frequency labels along

@@ -1,11 +1,11 @@
 using System.Windows;
 using System.Windows.Media;
-using PRO.SoundTools.Model;
+using RALLAREX.SoundTools.Model;
 using System.Windows.Media.Effects; 
 using System.Windows.Controls; 
 
 
-namespace PRO.SoundTools.Visuals
+namespace RALLAREX.SoundTools.Visuals
 {
     /// <summary>
     /// Draws response curves over the chart background. It uses the same 845 x 240 plot area and

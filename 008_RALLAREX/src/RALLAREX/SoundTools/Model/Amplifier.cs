@@ -16,9 +16,7 @@ using RALBEVAN.Devices;
 using RALBEVAN.Events;
 using RALBEVAN.RENNEDOR.Library_Objects;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
-using RALBEVAN.RENNEDOR.Library_Objects.LibraryCommon;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
-using RALBEVAN.RENNEDOR.Library_Objects.LibraryUnitConfig;
 using System.Net;
 using System.Windows;
 
@@ -84,7 +82,7 @@ namespace RALLAREX.SoundTools.Model
             if (channelNumber < 1) return;
             ConcurrentDictionary<ushort, List<byte>> dspRegisterMap = WriteOneObjectToDSP(channelNumber,
                                                                                        Library.LibraryObjectTypes.
-                                                                                           SourceModel);
+                                                                                           SourceSelection);
             // Source model registers go out without muting the channel.
             WriteDspRegisters(dspRegisterMap); 
             FireModifiedEvent();
@@ -373,8 +371,8 @@ namespace RALLAREX.SoundTools.Model
 
             //Creating common objects
             {
-                PinkNoise.Deserialize(ref m_pinkNoiseOn, Library.RootPath() + @"\PinkNoise\On.pml");
-                PinkNoise.Deserialize(ref m_pinkNoiseOff, Library.RootPath() + @"\PinkNoise\Off.pml");
+                RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX.PinkNoise.Deserialize(ref m_pinkNoiseOn, Library.RootPath() + @"\PinkNoise\On.pml");
+                RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX.PinkNoise.Deserialize(ref m_pinkNoiseOff, Library.RootPath() + @"\PinkNoise\Off.pml");
                 String path = Library.RootPath() + @"\Mute\uCOn.pml";
                 Mute.Deserialize(ref _ucMuteOn, path);
                 path = Library.RootPath() + @"\Mute\uCOff.pml";

@@ -64,12 +64,12 @@ namespace RALLAREX.SoundTools.Model
             m_customEQ2 = new ChannelCustomEQFilter(ref m_LibraryCompensation, 2);
         }
 
-        public Eq EQ1
+        public EqualizerBiquad EQ1
         {
             get { return m_LibraryCompensation.EQ1; }
         }
 
-        public Eq EQ2
+        public EqualizerBiquad EQ2
         {
             get { return m_LibraryCompensation.EQ2; }
         }

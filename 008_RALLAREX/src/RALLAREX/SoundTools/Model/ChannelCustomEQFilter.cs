@@ -78,38 +78,38 @@ namespace RALLAREX.SoundTools.Model
             {
                 if (_EqNumber == 1)
                 {
-                    _LibraryCompensation.EQ1.a1 = newFilter.a1;
-                    _LibraryCompensation.EQ1.a2 = newFilter.a2;
-                    _LibraryCompensation.EQ1.b0 = newFilter.b0;
-                    _LibraryCompensation.EQ1.b1 = newFilter.b1;
-                    _LibraryCompensation.EQ1.b2 = newFilter.b2;
+                    _LibraryCompensation.EQ1.FeedbackGain1 = newFilter.a1;
+                    _LibraryCompensation.EQ1.FeedbackGain2 = newFilter.a2;
+                    _LibraryCompensation.EQ1.FeedforwardGain0 = newFilter.b0;
+                    _LibraryCompensation.EQ1.FeedforwardGain1 = newFilter.b1;
+                    _LibraryCompensation.EQ1.FeedforwardGain2 = newFilter.b2;
                 }
                 else
                 {
-                    _LibraryCompensation.EQ2.a1 = newFilter.a1;
-                    _LibraryCompensation.EQ2.a2 = newFilter.a2;
-                    _LibraryCompensation.EQ2.b0 = newFilter.b0;
-                    _LibraryCompensation.EQ2.b1 = newFilter.b1;
-                    _LibraryCompensation.EQ2.b2 = newFilter.b2;
+                    _LibraryCompensation.EQ2.FeedbackGain1 = newFilter.a1;
+                    _LibraryCompensation.EQ2.FeedbackGain2 = newFilter.a2;
+                    _LibraryCompensation.EQ2.FeedforwardGain0 = newFilter.b0;
+                    _LibraryCompensation.EQ2.FeedforwardGain1 = newFilter.b1;
+                    _LibraryCompensation.EQ2.FeedforwardGain2 = newFilter.b2;
                 }
             }
             else
             {
                 if (_EqNumber == 1)
                 {
-                    _LibraryCompensation.EQ1.a1 = 0;
-                    _LibraryCompensation.EQ1.a2 = 0;
-                    _LibraryCompensation.EQ1.b0 = 1;
-                    _LibraryCompensation.EQ1.b1 = 0;
-                    _LibraryCompensation.EQ1.b2 = 0;
+                    _LibraryCompensation.EQ1.FeedbackGain1 = 0;
+                    _LibraryCompensation.EQ1.FeedbackGain2 = 0;
+                    _LibraryCompensation.EQ1.FeedforwardGain0 = 1;
+                    _LibraryCompensation.EQ1.FeedforwardGain1 = 0;
+                    _LibraryCompensation.EQ1.FeedforwardGain2 = 0;
                 }
                 else
                 {
-                    _LibraryCompensation.EQ2.a1 = 0;
-                    _LibraryCompensation.EQ2.a2 = 0;
-                    _LibraryCompensation.EQ2.b0 = 1;
-                    _LibraryCompensation.EQ2.b1 = 0;
-                    _LibraryCompensation.EQ2.b2 = 0;
+                    _LibraryCompensation.EQ2.FeedbackGain1 = 0;
+                    _LibraryCompensation.EQ2.FeedbackGain2 = 0;
+                    _LibraryCompensation.EQ2.FeedforwardGain0 = 1;
+                    _LibraryCompensation.EQ2.FeedforwardGain1 = 0;
+                    _LibraryCompensation.EQ2.FeedforwardGain2 = 0;
                 }
             }
 
@@ -135,9 +135,9 @@ namespace RALLAREX.SoundTools.Model
             get
             {
                 if (_EqNumber == 1)
-                    return _LibraryCompensation.EQ1.a1;
+                    return _LibraryCompensation.EQ1.FeedbackGain1;
                 else
-                    return _LibraryCompensation.EQ2.a1;
+                    return _LibraryCompensation.EQ2.FeedbackGain1;
             }
         }
 
@@ -146,9 +146,9 @@ namespace RALLAREX.SoundTools.Model
             get
             {
                 if (_EqNumber == 1)
-                    return _LibraryCompensation.EQ1.a2;
+                    return _LibraryCompensation.EQ1.FeedbackGain2;
                 else
-                    return _LibraryCompensation.EQ2.a2;
+                    return _LibraryCompensation.EQ2.FeedbackGain2;
             }
         }
 
@@ -157,9 +157,9 @@ namespace RALLAREX.SoundTools.Model
             get
             {
                 if (_EqNumber == 1)
-                    return _LibraryCompensation.EQ1.b0;
+                    return _LibraryCompensation.EQ1.FeedforwardGain0;
                 else
-                    return _LibraryCompensation.EQ2.b0;
+                    return _LibraryCompensation.EQ2.FeedforwardGain0;
             }
         }
 
@@ -168,9 +168,9 @@ namespace RALLAREX.SoundTools.Model
             get
             {
                 if (_EqNumber == 1)
-                    return _LibraryCompensation.EQ1.b1;
+                    return _LibraryCompensation.EQ1.FeedforwardGain1;
                 else
-                    return _LibraryCompensation.EQ2.b1;
+                    return _LibraryCompensation.EQ2.FeedforwardGain1;
             }
         }
 
@@ -179,9 +179,9 @@ namespace RALLAREX.SoundTools.Model
             get
             {
                 if (_EqNumber == 1)
-                    return _LibraryCompensation.EQ1.b2;
+                    return _LibraryCompensation.EQ1.FeedforwardGain2;
                 else
-                    return _LibraryCompensation.EQ2.b2;
+                    return _LibraryCompensation.EQ2.FeedforwardGain2;
             }
         }
 
@@ -212,19 +212,19 @@ namespace RALLAREX.SoundTools.Model
         {
             if (_EqNumber == 1)
             {
-                _LibraryCompensation.EQ1.a1 = 0;
-                _LibraryCompensation.EQ1.a2 = 0;
-                _LibraryCompensation.EQ1.b0 = 1;
-                _LibraryCompensation.EQ1.b1 = 0;
-                _LibraryCompensation.EQ1.b2 = 0;
+                _LibraryCompensation.EQ1.FeedbackGain1 = 0;
+                _LibraryCompensation.EQ1.FeedbackGain2 = 0;
+                _LibraryCompensation.EQ1.FeedforwardGain0 = 1;
+                _LibraryCompensation.EQ1.FeedforwardGain1 = 0;
+                _LibraryCompensation.EQ1.FeedforwardGain2 = 0;
             }
             else
             {
-                _LibraryCompensation.EQ2.a1 = 0;
-                _LibraryCompensation.EQ2.a2 = 0;
-                _LibraryCompensation.EQ2.b0 = 1;
-                _LibraryCompensation.EQ2.b1 = 0;
-                _LibraryCompensation.EQ2.b2 = 0;
+                _LibraryCompensation.EQ2.FeedbackGain1 = 0;
+                _LibraryCompensation.EQ2.FeedbackGain2 = 0;
+                _LibraryCompensation.EQ2.FeedforwardGain0 = 1;
+                _LibraryCompensation.EQ2.FeedforwardGain1 = 0;
+                _LibraryCompensation.EQ2.FeedforwardGain2 = 0;
             }
         }
 

@@ -1,12 +1,8 @@
-using RALBEVAN.Dsp.Building;
 using System;
 using System.Collections.Generic;
-using RALBEVAN.Devices.Devices.Acoustics;
 using RALBEVAN.Framework.Commands;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
-using RALBEVAN.Dsp.Building.Devices;
 using RALBEVAN.Dsp;
-using RALBEVAN.Communication.ConnectionFeatures;
 using RALLAREX.SoundTools.Events;
 using RALBEVAN.Events;
 using RALBEVAN.RENNEDOR.Library_Objects;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using RALBEVAN.RENNEDOR.Library_Objects;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
+using LibraryEntriesRALLAREX = RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
 
 namespace RALLAREX.SoundTools.Model
 {

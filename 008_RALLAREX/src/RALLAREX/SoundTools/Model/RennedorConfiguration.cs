@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using RALBEVAN.Communication;
-using RALBEVAN.Dsp.SignalProcessing.Audio.Filter;
 using System.Windows.Controls;
 using RALBEVAN.Events;
 

@@ -1,4 +1,3 @@
-using RALLAREX.SoundTools.Features.SystemSetup;
 using System;
 using System.ComponentModel;
 using System.Linq;

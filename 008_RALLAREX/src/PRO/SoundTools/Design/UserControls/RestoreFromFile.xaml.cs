@@ -2,16 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 
 
-using SoundTools.Utility;
-using PRO.SoundTools;
+using RALLAREX.SoundTools;
 using RALBEVAN.Framework;
-using PRO.SoundTools.Features.General;
-using PRO.SoundTools.Features.Main;
+using RALLAREX.SoundTools.Features.Main;
 using RALBEVAN.RENNEDOR.Library_Objects;
-using PRO.SoundTools.Model;
+using RALLAREX.SoundTools.Model;
 
 
-namespace PRO.SoundTools.Design.UserControls
+namespace RALLAREX.SoundTools.Design.UserControls
 {
     /// <summary>
     /// Interaction logic for RestoreFromFile.xaml

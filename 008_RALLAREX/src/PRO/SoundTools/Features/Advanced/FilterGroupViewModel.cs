@@ -2,9 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using RALBEVAN.Framework;
-using PRO.SoundTools.Model;
+using RALLAREX.SoundTools.Model;
 
-namespace PRO.SoundTools.Features.Advanced
+namespace RALLAREX.SoundTools.Features.Advanced
 {
     public class FilterGroupViewModel : ViewModelBase
     {

@@ -4,25 +4,21 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using RALBEVAN.Events;
-using RALBEVAN.Communication.Interfaces;
 using RALBEVAN.Framework;
 using System.Collections.Concurrent;
 using RALBEVAN.Devices;
-using PRO.SoundTools.Features.ErrorLog;
 using RALBEVAN.RENNEDOR.Library_Objects;
 using System.Timers;
-using SoundTools.Utility;
-using PRO.SoundTools.Constants;
-using PRO.SoundTools.Features.Main;
-using PRO.SoundTools;
-using PRO.SoundTools.Features.Advanced;
-using static PRO.SoundTools.Features.Advanced.FilterViewModel;
+using RALLAREX.SoundTools.Features.Main;
+using RALLAREX.SoundTools;
+using RALLAREX.SoundTools.Features.Advanced;
+using static RALLAREX.SoundTools.Features.Advanced.FilterViewModel;
 using static RALBEVAN.RENNEDOR.Library_Objects.Library;
-using PRO.SoundTools.Model;
-using PRO.SoundTools.Visuals;
+using RALLAREX.SoundTools.Model;
+using RALLAREX.SoundTools.Visuals;
 using RALBEVAN.Dsp;
 
-namespace PRO.SoundTools.Features.Advanced
+namespace RALLAREX.SoundTools.Features.Advanced
 {
     /// <summary>
     /// View model of a single custom equalizer filter of a channel.
@@ -59,7 +55,7 @@ namespace PRO.SoundTools.Features.Advanced
 
         private bool _IsViewLoaded;
         private Library.LibraryObjectTypes _LibraryObjectType;
-        private PRO.SoundTools.Model.ChannelCustomEQFilter _Filter;
+        private RALLAREX.SoundTools.Model.ChannelCustomEQFilter _Filter;
         private bool _IsEnabled;
         private int _ColorIndex = 0;
         #endregion
@@ -105,7 +101,7 @@ namespace PRO.SoundTools.Features.Advanced
 
            
             IsEnabled = false;
-            LibraryObjectType = LibraryObjectTypes.Unknown;
+            LibraryObjectType = LibraryObjectTypes.None;
         }
 
         public LibraryObjectTypes LibraryObjectType

@@ -1,10 +1,9 @@
 using System;
 using RALBEVAN.Framework;
-using PRO.SoundTools.Model;
-using RALBEVAN.Framework.Commanding;
+using RALLAREX.SoundTools.Model;
 
 
-namespace PRO.SoundTools.Features.Delay
+namespace RALLAREX.SoundTools.Features.Delay
 {
     public class ViewModel : ViewModelBase, RALBEVAN.Events.IEventTarget
     {

@@ -13,6 +13,11 @@ namespace RALLAREX.SoundTools.Design.UserControls
             InitializeComponent();
         }
 
+        public AmpOutOfSync(Window owner) : this()
+        {
+            Owner = owner;
+        }
+
         /// <summary>
         /// Binding to itself lets the XAML bind directly to this window's members.
         /// </summary>

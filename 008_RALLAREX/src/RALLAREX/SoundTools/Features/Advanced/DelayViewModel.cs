@@ -12,9 +12,9 @@ namespace RALLAREX.SoundTools.Features.Advanced
     /// </summary>
     public class DelayViewModel : ViewModelBase
     {
-        private readonly ViewModel _delayViewModel;
+        private readonly Delay.ViewModel _delayViewModel;
 
-        public DelayViewModel(ViewModel viewModel)            
+        public DelayViewModel(Delay.ViewModel viewModel)            
         {
             _delayViewModel = viewModel;
             // Delay events for every channel arrive here. The subscription stays open for the life

@@ -83,15 +83,15 @@ namespace RALLAREX.SoundTools.Features.Advanced
 
             // The eq's need to know the library index to access the correct library.entry.f{value]
             _Filters = new FilterViewModel[] {
-                new FilterViewModel(_Channel.Index, "Group0/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group0, ColorIndex = 0, OnDataChanged = () => RenderResponses() },
-                new FilterViewModel(_Channel.Index, "Group0/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group0, ColorIndex = 1, OnDataChanged = () => RenderResponses() },
-                new FilterViewModel(_Channel.Index, "Group1/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group1, ColorIndex = 2, OnDataChanged = () => RenderResponses() },
-                new FilterViewModel(_Channel.Index, "Group1/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group1, ColorIndex = 3, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group0/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Compensation, ColorIndex = 0, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group0/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Compensation, ColorIndex = 1, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group1/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.CompensationInstaller1, ColorIndex = 2, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group1/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.CompensationInstaller1, ColorIndex = 3, OnDataChanged = () => RenderResponses() },
 
-                new FilterViewModel(_Channel.Index, "Group2/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group2, ColorIndex = 4, OnDataChanged = () => RenderResponses() },
-                new FilterViewModel(_Channel.Index, "Group2/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group2, ColorIndex = 5, OnDataChanged = () => RenderResponses() },
-                new FilterViewModel(_Channel.Index, "Group3/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group3, ColorIndex = 6, OnDataChanged = () => RenderResponses() },
-                new FilterViewModel(_Channel.Index, "Group3/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.Group3, ColorIndex = 7, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group2/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.CompensationInstaller2, ColorIndex = 4, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group2/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.CompensationInstaller2, ColorIndex = 5, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group3/EQ1", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.CompensationInstaller3, ColorIndex = 6, OnDataChanged = () => RenderResponses() },
+                new FilterViewModel(_Channel.Index, "Group3/EQ2", SampleRate) { LibraryObjectType = Library.LibraryObjectTypes.CompensationInstaller3, ColorIndex = 7, OnDataChanged = () => RenderResponses() },
             };
 
             // Group numbers run 1 to 4, while compensation sets load from 0 to 3. Each group owns
@@ -190,10 +190,10 @@ namespace RALLAREX.SoundTools.Features.Advanced
                     // rate.
                     float sampleRate = c.FirstFilter.SampleRate;
 
-                    LibraryEntriesRALLAREX.Eq eq = c.SelectedCompensation.EQ1;
+                    RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX.EqualizerBiquad eq = c.SelectedCompensation.EQ1;
 
                     // a0 is fixed at 1 here; the EQ entry supplies only b0 to b2, a1 and a2.
-                    var f = BiQuadFilter.FromCoefficients(sampleRate, eq.b0, eq.b1, eq.b2, 1, eq.a1, eq.a2);
+                    var f = BiQuadFilter.FromCoefficients(sampleRate, eq.FeedforwardGain0, eq.FeedforwardGain1, eq.FeedforwardGain2, 1, eq.FeedbackGain1, eq.FeedbackGain2);
                     f.Transform(frequencies, response);
 
                     responses.Responses.Add(new ResponseSet()
@@ -208,7 +208,7 @@ namespace RALLAREX.SoundTools.Features.Advanced
                     float[] response2 = new float[24000];
 
                     eq = c.SelectedCompensation.EQ2;
-                    var f2 = BiQuadFilter.FromCoefficients(sampleRate, eq.b0, eq.b1, eq.b2, 1, eq.a1, eq.a2);
+                    var f2 = BiQuadFilter.FromCoefficients(sampleRate, eq.FeedforwardGain0, eq.FeedforwardGain1, eq.FeedforwardGain2, 1, eq.FeedbackGain1, eq.FeedbackGain2);
                     f2.Transform(frequencies, response2);
 
                     responses.Responses.Add(new ResponseSet()

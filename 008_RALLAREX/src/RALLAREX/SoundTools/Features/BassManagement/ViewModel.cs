@@ -1,6 +1,5 @@
 using System;
 using RALBEVAN.Framework;
-using RALLAREX.SoundTools.IO;
 using RALLAREX.SoundTools.Model;
 
 namespace RALLAREX.SoundTools.Features.BassManagement

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RALLAREX.SoundTools.Devices.Ducker;
 
 namespace RALLAREX.SoundTools.Features.Ducking
 {

@@ -483,7 +483,7 @@ namespace RALLAREX.SoundTools.Features.Main {
                // the connection is dropped right after the restart prompt.
                UpdateDspTask(true);
 
-               RestartAmpOutOfSync restartAmp = new RestartAmpOutOfSync(_viewWindow);
+               AmpOutOfSync restartAmp = new AmpOutOfSync(_viewWindow);
                restartAmp.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                result = restartAmp.ShowDialog();
             }
@@ -502,7 +502,7 @@ namespace RALLAREX.SoundTools.Features.Main {
                }
 
                UpdateDspTask(true);
-               RestartAmpOutOfSync restartAmp = new RestartAmpOutOfSync(_viewWindow);
+               AmpOutOfSync restartAmp = new AmpOutOfSync(_viewWindow);
                restartAmp.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                result = restartAmp.ShowDialog();
 
@@ -2540,7 +2540,7 @@ namespace RALLAREX.SoundTools.Features.Main {
          view.Owner = _mainView;
          view.ShowDialog();
 
-         RestartAmpOutOfSync restartAmp = new RestartAmpOutOfSync(_viewWindow);
+         AmpOutOfSync restartAmp = new AmpOutOfSync(_viewWindow);
          restartAmp.WindowStartupLocation = WindowStartupLocation.CenterOwner;
          restartAmp.MsgText.Text = "RALLAREX has been restored.  Please turn RALLAREX off and then back on to complete the process.";
          restartAmp.ShowDialog();

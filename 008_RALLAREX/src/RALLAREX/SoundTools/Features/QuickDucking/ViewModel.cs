@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using RALLAREX.SoundTools.Features.BassManagement;
 using RALLAREX.SoundTools.Features.Ducking;
-using RALLAREX.SoundTools.Features.Input;
 using RALLAREX.SoundTools.Model;
 using RALBEVAN.Framework;
 using RALBEVAN.Framework.Commands;

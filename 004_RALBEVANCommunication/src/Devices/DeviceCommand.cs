@@ -1,0 +1,57 @@
+namespace RALBEVAN.Devices
+{
+    /// <summary>
+    /// Request codes, followed by the reply codes a header's Command is compared with. Requests and
+    /// replies share one code space, so each reply here has the value of its DeviceResponse twin.
+    /// </summary>
+    public enum DeviceCommand
+    {
+        GetFirmwareVersion = 0x01,
+        ReadDeviceConfiguration = 0x02,
+        ReadAmpBridgeConfiguration = 0x03,
+        LcdDisplayStatus = 0x04,
+        WriteParameterRam = 0x05,
+        WriteDeviceConfiguration = 0x06,
+        WriteLCDDisplaySplashImage = 0x07,
+        WriteLEDDisplayImage = 0x08,
+        WriteDisplayContents = 0x09,
+        WriteDSPRegisterMemory = 0x0A,
+        ReadDSPRegisterMemory = 0x0B,
+        WriteDSPSelfBootMemory = 0x0C,
+        QueryBootMemory = 0x0D,
+        QueryConfig = 0x0E,
+        QueryFirmware = 0x0F,
+        CHIP_ANALOG_RESET = 0x10,
+        DSPReset = 0x11,
+        CHIP_ANALOG_UNRESET = 0x12,
+        WriteAmpBridgeConfiguration = 0x13,
+        WriteAmpBridgeConfigurationFlash = 0x14,
+
+        WriteSuccess = DeviceResponse.WriteSuccess,
+        DisplayCompletedSuccessfully = DeviceResponse.DisplayCompletedSuccessfully,
+        FirmwareInformation = DeviceResponse.FirmwareInformation,
+        ConfigurationDescription = DeviceResponse.ConfigurationDescription
+    }
+
+    /// <summary>
+    /// Reply codes. Comment is the failure reply every expected list includes; its payload is text.
+    /// </summary>
+    public enum DeviceResponse
+    {
+        WriteSuccess = 0x80,
+        Comment = 0x81,
+        InvalidCommand = 0x82,
+        DisplayCompletedSuccessfully = 0x83,
+        DisplayNotDone = 0x84,
+        FirmwareInformation = 0x85,
+        ConfigurationDescription = 0x86,
+        BridgeConfiguration = 0x87,
+        RegisterMemoryInformation = 0x88,
+        ConfigXmlStart = 0x89,
+        ConfigXmlEnd = 0x8A,
+        FirmwareStart = 0x8B,
+        FirmwareEnd = 0x8C,
+        BootMemoryStart = 0x8D,
+        BootMemoryEnd = 0x8E
+    }
+}
