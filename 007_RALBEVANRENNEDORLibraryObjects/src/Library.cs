@@ -175,8 +175,10 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
         public LibraryVersionInformation WebLibraryInfo { get { return this.latestLibrary; } }
         public LibraryVersionInformation LocalLibrayInfo { get { return this.currentLibrary; } }
 
-        public string TempCurrentLibrayProPassword { get { if ((this.currentLibrary != null) && (this.currentLibrary.TempEncryptedProPassword != null)) return Library.Decrypt(this.currentLibrary.TempEncryptedProPassword); else return ""; } }
-        public string CurrentLibrayProPassword { get { if ((this.currentLibrary != null) && (this.currentLibrary.EncryptedProPassword != null)) return Library.Decrypt(this.currentLibrary.EncryptedProPassword); else return ""; } }
+        // Null when the local library holds no such password (or an empty one), so no PASSWORD
+        // argument, not even a missing or empty one, matches it.
+        public string TempCurrentLibrayProPassword { get { if ((this.currentLibrary != null) && !string.IsNullOrEmpty(this.currentLibrary.TempEncryptedProPassword)) return Library.Decrypt(this.currentLibrary.TempEncryptedProPassword); else return null; } }
+        public string CurrentLibrayProPassword { get { if ((this.currentLibrary != null) && !string.IsNullOrEmpty(this.currentLibrary.EncryptedProPassword)) return Library.Decrypt(this.currentLibrary.EncryptedProPassword); else return null; } }
         public string LatestLibraryProPassword { get { if (this.latestLibrary != null) return Library.Decrypt(this.latestLibrary.EncryptedProPassword); else return ""; } }
         #endregion PROPERTIES
 

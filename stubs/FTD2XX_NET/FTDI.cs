@@ -61,10 +61,27 @@ namespace FTD2XX_NET
             WriteDisplayContents, WriteDSPRegisterMemory, ReadDSPRegisterMemory, WriteDSPSelfBootMemory,
             QueryBootMemory, QueryConfig, QueryFirmware, CHIP_ANALOG_RESET, DSPReset, CHIP_ANALOG_UNRESET,
             WriteAmpBridgeConfiguration, WriteAmpBridgeConfigurationFlash,
+            Write, WriteRegister, WriteRAMData, WriteLargeBlock, SetDisplay, LogoImage, ConfigurationFixRam,
+            ConfigurationFixFlash, SetParameterRamConfiguration, ReadConfigurationName, ReadDeviceStatus,
+            ReadDspStatus, DspReset, DisplayEnable,
             WriteSuccess = 0x80, Comment, InvalidCommand, DisplayCompletedSuccessfully, DisplayNotDone,
             FirmwareInformation, ConfigurationDescription, BridgeConfiguration, RegisterMemoryInformation,
             ConfigXmlStart, ConfigXmlEnd, FirmwareStart, FirmwareEnd, BootMemoryStart, BootMemoryEnd
         }
+
+        // SystemSetup's requests, each answered as the request beside it (its success replies share
+        // those requests' reply codes).
+        private static readonly Dictionary<Code, Code> Siblings = new Dictionary<Code, Code>
+        {
+            { Code.Write, Code.WriteDSPRegisterMemory }, { Code.WriteRegister, Code.WriteDSPRegisterMemory },
+            { Code.WriteRAMData, Code.WriteDSPRegisterMemory }, { Code.WriteLargeBlock, Code.WriteDSPRegisterMemory },
+            { Code.SetDisplay, Code.WriteDisplayContents }, { Code.LogoImage, Code.WriteLEDDisplayImage },
+            { Code.ConfigurationFixRam, Code.WriteAmpBridgeConfiguration },
+            { Code.ConfigurationFixFlash, Code.WriteAmpBridgeConfigurationFlash },
+            { Code.SetParameterRamConfiguration, Code.WriteDeviceConfiguration },
+            { Code.ReadConfigurationName, Code.ReadDeviceConfiguration }, { Code.ReadDeviceStatus, Code.LcdDisplayStatus },
+            { Code.ReadDspStatus, Code.DSPReset }, { Code.DspReset, Code.DSPReset }, { Code.DisplayEnable, Code.DSPReset }
+        };
 
         private const string FirmwareVersion = "1.00";
 
@@ -215,6 +232,7 @@ namespace FTD2XX_NET
 
         private void Answer(Code code, byte[] payload)
         {
+            if (Siblings.TryGetValue(code, out var sibling)) code = sibling;
             switch (code)
             {
                 case Code.GetFirmwareVersion:

@@ -10,11 +10,12 @@ using RALBEVAN.Devices;
 using Xunit;
 using Win32 = RALBEVAN.Diagnostics.NativeMethods.Win32;
 
+[Collection("Amplifier")]
 public class CommunicationTests : IDisposable
 {
     public void Dispose() => FTDI.Reset();
 
-    static RennedorProtocolManager Connect()
+    internal static RennedorProtocolManager Connect()
     {
         // Small chunks and no waits, so long packets go out in many chunks quickly.
         var port = new FTDI232(16, 0, 0);
@@ -22,7 +23,7 @@ public class CommunicationTests : IDisposable
         return new RennedorProtocolManager { Device = port };
     }
 
-    static RennedorPacketHeader Send(RennedorProtocolManager m, DeviceCommand command, IEnumerable<byte> data,
+    internal static RennedorPacketHeader Send(RennedorProtocolManager m, DeviceCommand command, IEnumerable<byte> data,
                                      out List<byte> reply, params DeviceResponse[] expected)
     {
         var packet = new RennedorWorkPacket(command);
@@ -33,7 +34,7 @@ public class CommunicationTests : IDisposable
         return header;
     }
 
-    static readonly DeviceResponse[] WriteReplies = { DeviceResponse.WriteSuccess, DeviceResponse.Comment, DeviceResponse.InvalidCommand };
+    internal static readonly DeviceResponse[] WriteReplies = { DeviceResponse.WriteSuccess, DeviceResponse.Comment, DeviceResponse.InvalidCommand };
 
     [Fact]
     public void ScanListsRallarexAdaptersAndConnectOpensOne()

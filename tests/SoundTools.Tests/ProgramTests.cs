@@ -6,6 +6,7 @@ using RALBEVAN.Devices;
 using RALLAREX.SoundTools.Model;
 using Xunit;
 
+[Collection("Amplifier")]
 public class ProgramTests : IDisposable
 {
     public void Dispose() => FTDI.Reset();

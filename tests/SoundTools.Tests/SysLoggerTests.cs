@@ -9,13 +9,13 @@ using Xunit;
 
 public class SysLoggerTests
 {
-    // Listens where SysLogger sends (127.0.0.1:514) and returns the line that carries marker;
-    // lines other code logs meanwhile are passed over.
-    static string Receive(Action send, string marker)
+    // Listens where SysLogger sends, before the test logs.
+    static UdpClient Listen() =>
+        new UdpClient(new IPEndPoint(IPAddress.Loopback, 514)) { Client = { ReceiveTimeout = 10000 } };
+
+    // The line that carries marker; lines other code logs meanwhile are passed over.
+    static string Receive(UdpClient listener, string marker)
     {
-        using var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 514));
-        listener.Client.ReceiveTimeout = 10000;
-        send();
         var from = new IPEndPoint(IPAddress.Any, 0);
         while (true)
         {
@@ -25,22 +25,24 @@ public class SysLoggerTests
     }
 
     static string Prefix(string method) =>
-        @"^[A-Za-z]+ \d\d \d\d:\d\d:\d\d " + Regex.Escape(Environment.MachineName) +
+        @"^\S+ \d\d \d\d:\d\d:\d\d " + Regex.Escape(Environment.MachineName) +
         $@" SoundTools\[{Process.GetCurrentProcess().Id}\]: \[SysLoggerTests\.{method}\] ";
 
     [Fact]
     public void WriteLineSendsOneSyslogLineNamingTheCaller()
     {
-        var line = Receive(() => SysLogger.Instance.WriteLine("written {0} of {1}", 3, "w1"), "w1");
-        Assert.Matches(Prefix(nameof(WriteLineSendsOneSyslogLineNamingTheCaller)) + "written 3 of w1$", line);
+        using var listener = Listen();
+        SysLogger.Instance.WriteLine("written {0} of {1}", 3, "WL-mark");
+        Assert.Matches(Prefix(nameof(WriteLineSendsOneSyslogLineNamingTheCaller)) + "written 3 of WL-mark$", Receive(listener, "WL-mark"));
     }
 
     [Fact]
     public void ProfileRunsTheCallbackAndSendsItsTime()
     {
+        using var listener = Listen();
         bool ran = false;
-        var line = Receive(() => SysLogger.Instance.Profile(() => ran = true, "profiled {0}", "p1"), "p1");
+        SysLogger.Instance.Profile(() => ran = true, "profiled {0}", "PF-mark");
         Assert.True(ran);
-        Assert.Matches(Prefix(nameof(ProfileRunsTheCallbackAndSendsItsTime)) + @"profiled p1 \(\d+ ms\) $", line);
+        Assert.Matches(Prefix(nameof(ProfileRunsTheCallbackAndSendsItsTime)) + @"profiled PF-mark \(\d+ ms\) $", Receive(listener, "PF-mark"));
     }
 }

@@ -27,10 +27,30 @@ namespace RALBEVAN.Devices
         WriteAmpBridgeConfiguration = 0x13,
         WriteAmpBridgeConfigurationFlash = 0x14,
 
+        // The requests of Features/SystemSetup.
+        Write = 0x15,
+        WriteRegister = 0x16,
+        WriteRAMData = 0x17,
+        WriteLargeBlock = 0x18,
+        SetDisplay = 0x19,
+        LogoImage = 0x1A,
+        ConfigurationFixRam = 0x1B,
+        ConfigurationFixFlash = 0x1C,
+        SetParameterRamConfiguration = 0x1D,
+        ReadConfigurationName = 0x1E,
+        ReadDeviceStatus = 0x1F,
+        ReadDspStatus = 0x20,
+        DspReset = 0x21,
+        DisplayEnable = 0x22,
+
         WriteSuccess = DeviceResponse.WriteSuccess,
         DisplayCompletedSuccessfully = DeviceResponse.DisplayCompletedSuccessfully,
         FirmwareInformation = DeviceResponse.FirmwareInformation,
-        ConfigurationDescription = DeviceResponse.ConfigurationDescription
+        ConfigurationDescription = DeviceResponse.ConfigurationDescription,
+        ACK = DeviceResponse.ACK,
+        ResponseStatusGood = DeviceResponse.ResponseStatusGood,
+        DeviceStatusActive = DeviceResponse.DeviceStatusActive,
+        DataMemoryHeader = DeviceResponse.DataMemoryHeader
     }
 
     /// <summary>
@@ -52,6 +72,22 @@ namespace RALBEVAN.Devices
         FirmwareStart = 0x8B,
         FirmwareEnd = 0x8C,
         BootMemoryStart = 0x8D,
-        BootMemoryEnd = 0x8E
+        BootMemoryEnd = 0x8E,
+
+        // The replies of Features/SystemSetup. Its writes take ACK after one request and Success
+        // after another (Write after both), and its update tasks succeed only on WriteSuccess, so
+        // its success replies are other names of the replies beside them.
+        ACK = WriteSuccess,
+        Success = WriteSuccess,
+        ResponseStatusGood = WriteSuccess,
+        DeviceStatusActive = DisplayCompletedSuccessfully,
+        DeviceStatusStandby = DisplayNotDone,
+        DataMemoryHeader = ConfigurationDescription,
+        NACK = 0x8F,
+        CommandFailed = 0x90,
+        InvalidAddress = 0x91,
+        CommandTimedOut = 0x92,
+        ResponseStatusBad = 0x93,
+        ResponseStatusCrcError = 0x94
     }
 }

@@ -20,7 +20,8 @@ namespace RALBEVAN.Devices
         {
             DeviceCommand.WriteParameterRam, DeviceCommand.WriteDeviceConfiguration,
             DeviceCommand.WriteLCDDisplaySplashImage, DeviceCommand.WriteLEDDisplayImage,
-            DeviceCommand.WriteDSPSelfBootMemory, DeviceCommand.WriteAmpBridgeConfigurationFlash
+            DeviceCommand.WriteDSPSelfBootMemory, DeviceCommand.WriteAmpBridgeConfigurationFlash,
+            DeviceCommand.LogoImage, DeviceCommand.ConfigurationFixFlash, DeviceCommand.SetParameterRamConfiguration
         };
 
         private readonly object _lock = new object();

@@ -1415,8 +1415,6 @@ namespace RALLAREX.SoundTools.Model
                 this.CompensationInstaller3.ReplaceParameterRamValues(channelNumber, ref parameterRam);
                 this.Gain.ReplaceParameterRamValues(channelNumber, ref parameterRam);
                 this.Mute.ReplaceParameterRamValues(channelNumber, ref parameterRam);
-                // Channels 5 and up keep the delay values already in parameterRam.
-                if (channelNumber<5)  // don't write out of bounds
                 this.Delay.ReplaceParameterRamValues(channelNumber, ref parameterRam);  
             }
             catch { }       

@@ -6,9 +6,8 @@ using System.Reflection;
 using System.Diagnostics;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries;
 using RALBEVAN.RENNEDOR.Library_Objects;
-using RALBEVAN.RENNEDOR.Library_Objects.LibraryService;
 
-namespace PRO.SoundTools.Design.UserControls
+namespace RALLAREX.SoundTools.Design.UserControls
 {
     /// <summary>
     /// Interaction logic for About.xaml

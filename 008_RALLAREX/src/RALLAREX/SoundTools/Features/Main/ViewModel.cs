@@ -2111,7 +2111,12 @@ namespace RALLAREX.SoundTools.Features.Main {
          }
       }
 
+      /// <summary>
+      /// The DSP flash memory is the self-boot memory (the read command's field is
+      /// mReadDspFlashMemoryCommand), so this writes the uploaded image as UpdateDspSelfBoot does.
+      /// </summary>
       public void WriteDspFlashMemory() {
+         App.AmpInstance.WriteDspSelfBootMemory(mParsedData);
       }
 
       public ICommand ReadFirmwareResponsesCommand {
@@ -2242,7 +2247,11 @@ namespace RALLAREX.SoundTools.Features.Main {
          }
       }
 
+      /// <summary>
+      /// Writes the current display text as the display image, as the update's display task does.
+      /// </summary>
       public void WriteDisplayImage() {
+         App.AmpInstance.ExecuteWrite(App.AmpInstance.CreateWorkPacket(DeviceCommand.WriteLEDDisplayImage, Encoding.UTF8.GetBytes(App.AmpInstance.DisplayText)));
       }
 
       public ICommand ShowDelayChannel1Command {

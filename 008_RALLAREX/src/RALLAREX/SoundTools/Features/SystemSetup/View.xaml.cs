@@ -11,28 +11,17 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using RALBEVAN;
-using RALBEVAN.Linker;
 using RALBEVAN.Communication;
-using RALBEVAN.Library;
-using RALBEVAN.eBrochure.Events;
 using RALBEVAN.Devices;
-using RALBEVAN.Utilities;
 using RALBEVAN.Events;
 using System.Threading;
-using RALLAREX.SoundTools.Model.Notifications;
-using RALLAREX.SoundTools.Containers;
 using RALLAREX.SoundTools;
-using RALLAREX.SoundTools.Features.SystemDiagnostics;
 using RALLAREX.SoundTools.Design.UserControls;
 using RALLAREX.SoundTools.Features.GainStereo;
-using RALLAREX.SoundTools.DspLibrary;
-using RALLAREX.SoundTools.Features.Tools.Setup;
-using RALLAREX.SoundTools.DspLibrary.RALLAREX;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using RALLAREX.SoundTools.Model;
 using System.ComponentModel;
-using RALBEVAN.Framework.TaskManagment;
 using RALLAREX.SoundTools.Design;
 using Microsoft.Win32;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
@@ -125,7 +114,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             {
                 // Picture files are looked up under Resources/Theory in the PRO.SoundTools
                 // assembly, so every file name passed to a layer must exist there.
-                BitmapImage leftBitmap = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/Theory/" + imageName));
+                BitmapImage leftBitmap = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/Theory/" + imageName));
                 imageScreen.Source = leftBitmap;
             }
             else
@@ -182,7 +171,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             BitmapImage leftBitmap = null;
             if (!string.IsNullOrEmpty(imageName))
             {
-                leftBitmap = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/Theory/" + imageName));
+                leftBitmap = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/Theory/" + imageName));
                 image.Source = leftBitmap;
             }
             else
@@ -201,7 +190,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             if(channelNumber > -1)
             {
                 string speakerNumberImage = string.Format(imageName, channelNumber);
-                BitmapImage leftBitmap = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/Theory/" + speakerNumberImage));
+                BitmapImage leftBitmap = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/Theory/" + speakerNumberImage));
                 Image image = GetLayerImage(name);
                 if (image != null)
                 {
@@ -228,7 +217,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             if (!string.IsNullOrEmpty(channelLocation))
             {
                 string speakerNumberImage = string.Format(imageName, channelLocation);
-                BitmapImage leftBitmap = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/Theory/" + speakerNumberImage));
+                BitmapImage leftBitmap = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/Theory/" + speakerNumberImage));
                 Image image = GetLayerImage(layer.ToString());
                 if (image != null)
                 {
@@ -1311,95 +1300,95 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 switch (systemType)
                 {
                     case "2.0":
-                        SystemType2_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType2_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType2_0.IsChecked = true;
                         break;
                     case "2.1":
-                        SystemType2_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType2_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType2_1.IsChecked = true;
                         break;
                     case "2.2":
-                        SystemType2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType2_2.IsChecked = true;
                         break;
                     case "3.0":
-                        SystemType3_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType3_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType3_0.IsChecked = true;
                         break;
                     case "3.1":
-                        SystemType3_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType3_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType3_1.IsChecked = true;
                         break;
                     case "3.2":
                         SystemType3_2.IsChecked = true;
-                        SystemType3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         break;
                     case "3.3":
                         SystemType3_3.IsChecked = true;
-                        SystemType3_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType3_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         break;
                     case "4.0":
                         SystemType4_0.IsChecked = true;
-                        SystemType4_0_Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_0_Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         break;
                     case "4.1":
                         SystemType4_1.IsChecked = true;
-                        SystemType4_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         break;
                     case "4.2":
                         SystemType4_2.IsChecked = true;
-                        SystemType4_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         break;
                     case "4.3":
                         SystemType4_3.IsChecked = true;
-                        SystemType4_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         break;
                     case "4.1.2":
-                        SystemType4_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType4_1_2.IsChecked = true;
                         break;
                     case "4.2.2":
-                        SystemType4_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType4_2_2.IsChecked = true;
                         break;
                     case "4.3.2":
-                        SystemType4_3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType4_3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType4_3_2.IsChecked = true;
                         break;
                     case "5.0":
-                        SystemType5_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType5_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType5_0.IsChecked = true;
                         break;
                     case "5.1":
-                        SystemType5_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType5_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType5_1.IsChecked = true;
                         break;
                     case "5.2":
-                        SystemType5_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType5_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType5_2.IsChecked = true;
                         break;
                     case "5.3":
-                        SystemType5_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType5_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType5_3.IsChecked = true;
                         break;
                     case "5.1.2":
-                        SystemType5_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType5_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType5_1_2.IsChecked = true;
                         break;
                     case "5.2.2":
-                        SystemType5_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType5_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType5_2_2.IsChecked = true;
                         break;
                     case "7.0":
-                        SystemType7_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType7_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType7_0.IsChecked = true;
                         break;
                     case "7.1":
-                        SystemType7_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType7_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType7_1.IsChecked = true;
                         break;
                     case "7.2":
-                        SystemType7_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+                        SystemType7_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
                         SystemType7_2.IsChecked = true;
                         break;
 
@@ -1472,73 +1461,73 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             switch (systemType)
             {
                 case "2.0":
-                    SystemType2_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType2_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "2.1":
-                    SystemType2_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType2_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "2.2":
-                    SystemType2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "3.0":
-                    SystemType3_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType3_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "3.1":
-                    SystemType3_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType3_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "3.2":
-                    SystemType3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "3.3":
-                    SystemType3_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType3_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.0":
-                    SystemType4_0_Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_0_Image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.1":
-                    SystemType4_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.2":
-                    SystemType4_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.3":
-                    SystemType4_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.1.2":
-                    SystemType4_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.2.2":
-                    SystemType4_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "4.3.2":
-                    SystemType4_3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType4_3_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "5.0":
-                    SystemType5_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType5_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "5.1":
-                    SystemType5_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType5_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "5.2":
-                    SystemType5_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType5_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "5.3":
-                    SystemType5_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType5_3_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "5.1.2":
-                    SystemType5_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType5_1_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "5.2.2":
-                    SystemType5_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType5_2_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "7.0":
-                    SystemType7_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType7_0_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "7.1":
-                    SystemType7_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType7_1_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
                 case "7.2":
-                    SystemType7_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+                    SystemType7_2_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
                     break;
 
             }
@@ -2388,14 +2377,14 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
         /// </summary>
         private void SetMusicMode_Checked(object sender, RoutedEventArgs e)
         {
-            MusicMode_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
+            MusicMode_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOn.PNG"));
             viewModel.IsMusic = true;
             LoadMusicChannelList();
         }
 
         private void SetMusicMode_UnChecked(object sender, RoutedEventArgs e)
         {
-            MusicMode_Image.Source = new BitmapImage(new Uri(@"pack://application:,,, /PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
+            MusicMode_Image.Source = new BitmapImage(new Uri(@"pack://application:,,,/PRO.SoundTools;component/Resources/ButtonLedOff.PNG"));
             viewModel.IsMusic = false;
             LoadLeftandRightChannelList();
         }

@@ -16,7 +16,7 @@ using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
 
 namespace RALLAREX.SoundTools.Features.SystemSetup
 {
-    public partial class ViewModel : RALBEVAN.Framework.WorkspaceViewModel
+    public partial class ViewModel
     {
         /// <summary>
         /// An empty or null tag clears the selection. Tags are compared without regard to case.

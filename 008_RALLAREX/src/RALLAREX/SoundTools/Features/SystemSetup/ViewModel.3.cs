@@ -1,19 +1,12 @@
 namespace RALLAREX.SoundTools.Features.SystemSetup
 {
-    using RALLAREX.SoundTools.Commands;
-    using RALLAREX.SoundTools.Commands.RALLAREX;
-    using RALLAREX.SoundTools.Features.Microphone;
-    using RALLAREX.SoundTools.Features.SystemSetup.Steps;
     using RALLAREX.SoundTools.Model;
-    using RALLAREX.SoundTools.Properties;
-    using RALLAREX.SoundTools.Views;
 
     using RALBEVAN.Devices;
     using RALBEVAN.Events;
     using RALBEVAN.Framework;
     using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries;
     using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
-    using RALBEVAN.RENNEDOR.Library_Objects.ParameterObjects;
 
     using System;
     using System.Collections.Generic;
@@ -26,12 +19,10 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
 
     using Design.UserControls;
 
-    using global::RALLAREX.SoundTools.Design.Generic;
-
     /// <summary>
     /// The view model.
     /// </summary>
-    public partial class ViewModel : WorkspaceViewModel, IEventTarget, INotifyPropertyChanged
+    public partial class ViewModel
     {
         #region update
 
@@ -104,8 +95,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 protocolManager.WriteDeviceAndReadResponse(
                     workPacket,
                     expectedResponses,
-                    out header,
-                    out data);
+                    ref header,
+                    ref data);
 
                 if (header != null)
                 {
@@ -324,9 +315,9 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             var subReferenceDB = 5.0;
             var subReferenceDistance = 10.0;
 
-            double.TryParse(this.GetSetting("subLFEPlus10SplOffset"), out subLFEPlus10SplOffset);
-            double.TryParse(this.GetSetting("subReferenceDB"), out subReferenceDB);
-            double.TryParse(this.GetSetting("subReferenceDistance"), out subReferenceDistance);
+            double.TryParse(GetSetting("subLFEPlus10SplOffset"), out subLFEPlus10SplOffset);
+            double.TryParse(GetSetting("subReferenceDB"), out subReferenceDB);
+            double.TryParse(GetSetting("subReferenceDistance"), out subReferenceDistance);
 
             double distanceToWall;
             double distanceToCorner;
@@ -335,7 +326,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             var attenuationPerDouble = 1.0;
             // A missing or non-numeric setting makes TryParse fail, and the factor then falls back
             // to .67.
-            if (!double.TryParse(this.GetSetting("levelAdjustmentFactor"), out attenuationPerDouble))
+            if (!double.TryParse(GetSetting("levelAdjustmentFactor"), out attenuationPerDouble))
             {
                 attenuationPerDouble = .67; // Classic Behavior
             }
@@ -348,7 +339,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             var modelSensitivity = (double)speaker.Sensitivity;
 
             var sensitivityNormalization = 92.0;
-            double.TryParse(this.GetSetting("sensitivityNormlization"), out sensitivityNormalization);
+            double.TryParse(GetSetting("sensitivityNormlization"), out sensitivityNormalization);
 
             // This is positive when the model is less sensitive than the normalisation figure.
             // Example: an 88 dB speaker against 92 gives +4 dB.
@@ -371,7 +362,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             // The key is built from the sub count, so two subs read "onBassManagmentRoute2SubDb".
             // double.Parse throws when the setting is absent or not a number, and inside
             // ActivateAmp that lands in its catch block.
-            var routingOffset = double.Parse(this.GetSetting("onBassManagmentRoute" + this.RallarexSystemChannelLayout.SubCount + "SubDb"));
+            var routingOffset = double.Parse(GetSetting("onBassManagmentRoute" + this.RallarexSystemChannelLayout.SubCount + "SubDb"));
             // Example sum using the figures above, a 6 dB LFE offset and 0 dB routing: 1 − 3 + 6 +
             // 4 + 4.03 ≈ 12.03 dB.
             var subGain = subWallOffset + subCornerOffset + subLFEPlus10SplOffset + sensitivityOffset + distanceOffset + routingOffset;
@@ -442,8 +433,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             _protocolManager.WriteDeviceAndReadResponse(
                 writeMute,
                 expectedResponses,
-                out header,
-                out returndata);
+                ref header,
+                ref returndata);
 
             // A null header counts as success. Only a non-ACK reply returns false and is reported.
             if (header != null)
@@ -487,8 +478,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             _protocolManager.WriteDeviceAndReadResponse(
                 writeMute,
                 expectedResponses,
-                out header,
-                out returndata);
+                ref header,
+                ref returndata);
 
             if (header != null)
             {
@@ -535,8 +526,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             _protocolManager.WriteDeviceAndReadResponse(
                 writeMute,
                 expectedResponses,
-                out header,
-                out returndata);
+                ref header,
+                ref returndata);
 
             if (header != null)
             {
@@ -585,8 +576,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             _protocolManager.WriteDeviceAndReadResponse(
                 writeMute,
                 expectedResponses,
-                out header,
-                out returndata);
+                ref header,
+                ref returndata);
 
             if (header != null)
             {
@@ -629,8 +620,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             _protocolManager.WriteDeviceAndReadResponse(
                 writeMute,
                 expectedResponses,
-                out header,
-                out returndata);
+                ref header,
+                ref returndata);
 
             if (header != null)
             {
@@ -928,8 +919,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             protocolManager.WriteDeviceAndReadResponse(
                 cmdSetDisplay,
                 expectedResponses,
-                out header,
-                out data);
+                ref header,
+                ref data);
 
             if (header != null)
             {
@@ -999,8 +990,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             protocolManager.WriteDeviceAndReadResponse(
                 cmdSetDisplay,
                 expectedResponses,
-                out header,
-                out data);
+                ref header,
+                ref data);
 
             if (header != null)
             {
@@ -1208,8 +1199,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             protocolManager.WriteDeviceAndReadResponse(
                 gainsWorkPacket,
                 expectedResponses,
-                out header,
-                out data1);
+                ref header,
+                ref data1);
 
             if (header != null)
             {
@@ -1272,8 +1263,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             protocolManager.WriteDeviceAndReadResponse(
                 gainsWorkPacket,
                 expectedResponses,
-                out header,
-                out data1);
+                ref header,
+                ref data1);
 
             if (header != null)
             {

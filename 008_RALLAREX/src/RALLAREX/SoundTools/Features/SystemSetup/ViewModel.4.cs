@@ -5,17 +5,12 @@ using System.Diagnostics;
 using System.Windows;
 using System.ComponentModel;
 using RALBEVAN.Framework;
-using RALBEVAN.Framework.Commanding;
 using RALBEVAN.Events;
 using RALBEVAN.Communication;
 using RALBEVAN.Devices;
-using System.IO.Ports;
 using System.Threading;
-using RALLAREX.SoundTools.Model.Events;
-using RALBEVAN.Framework.Core;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
-using RALLAREX.SoundTools.Common;
 using RALBEVAN.RENNEDOR.Library_Objects;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
@@ -24,11 +19,12 @@ using RALLAREX.SoundTools.Model;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
+using LibraryEntriesRALLAREX = RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
 
 
 namespace RALLAREX.SoundTools.Features.SystemSetup
 {
-    public partial class ViewModel : WorkspaceViewModel, IEventTarget, INotifyPropertyChanged
+    public partial class ViewModel
     {
         #region Methods
         public void ChangeRightModelChange(string modelName)

@@ -4,20 +4,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using RALLAREX.SoundTools.Design.UserControls;
-using RALLAREX.SoundTools.Features.SampleManager;
 using RALLAREX.SoundTools.Model;
-using RALLAREX.SoundTools.Model.Messages;
-using RALLAREX.SoundTools.Rules;
 using RALBEVAN.Devices;
 using RALBEVAN.Events;
 using RALBEVAN.Framework;
 using RALBEVAN.RENNEDOR.Library_Objects;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
+using LibraryEntriesRALLAREX = RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
 
 namespace RALLAREX.SoundTools.Features.SystemSetup
 {
-    public partial class ViewModel : WorkspaceViewModel
+    public partial class ViewModel
     {
         private void updateToNewFreq( ref LibraryEntriesRALLAREX.BassManagementEQ eqCustom, int newFreq)
         {

@@ -6,12 +6,8 @@ using System.Windows;
 using System.Windows.Input;
 
 using RALBEVAN.Framework;
-using RALBEVAN.Framework.Commanding;
-using RALBEVAN.Framework.Resolver;
 using RALBEVAN.Events;
-using RALBEVAN.Framework.Presentation.ViewModels;
 
-using RALBEVAN.Communication.Commanding;
 using RALBEVAN.Communication;
 using RALBEVAN.Devices;
 
@@ -23,7 +19,9 @@ using RALLAREX.SoundTools.Model;
 
 namespace RALLAREX.SoundTools.Features.SystemSetup
 {
-    public partial class ViewModel : WorkspaceViewModel, IEventTarget
+    using Delay = RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX.Delay;
+
+    public partial class ViewModel
     {
         #region Commands
         #endregion

@@ -15,7 +15,7 @@ using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
 
 namespace RALLAREX.SoundTools.Features.SystemSetup {
-    public partial class ViewModel : WorkspaceViewModel, IEventTarget {
+    public partial class ViewModel {
 
         /// <summary>
         /// Same run merging as the byte overload, for BaseParameter lists: sorts by Address and

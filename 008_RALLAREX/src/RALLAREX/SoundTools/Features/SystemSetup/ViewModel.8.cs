@@ -13,21 +13,16 @@ using System.Xml.Serialization;
 using RALLAREX.SoundTools.Design.UserControls;
 using RALLAREX.SoundTools.Model;
 using Microsoft.Win32;
-using Model.DataItems;
-using RALBEVAN.Communication.Interfaces;
 using RALBEVAN.Events;
 using RALBEVAN.Framework;
 using RALBEVAN.Framework.Commands;
-using RALBEVAN.Framework.Communication;
-using RALBEVAN.Framework.Communication.EventArguments;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
-using ProtocolManager;
 using Application = System.Windows.Application;
 using RelayCommand = RALBEVAN.Framework.Commands.RelayCommand;
 
 namespace RALLAREX.SoundTools.Features.SystemSetup
 {
-    public partial class ViewModel : WorkspaceViewModel, IEventTarget, INotifyPropertyChanged
+    public partial class ViewModel
     {
         #region Data Members
         private static int _running = 0;
@@ -129,7 +124,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             {
                 image =
                     new BitmapImage(
-                        new Uri("pack://application:,,, /PRO.SoundTools;component/Resources/Theory/" + imageName));
+                        new Uri("pack://application:,,,/PRO.SoundTools;component/Resources/Theory/" + imageName));
             }
             else if (imageControl != null)
             {
@@ -188,11 +183,11 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 // the DSP is dirty.
                 if (_isDspDirty || !_ampConnected)
                 {
-                    return new BitmapImage(new Uri("pack://application:,,, /PRO.SoundTools;component/Resources/TheoryAmpOff.PNG"));
+                    return new BitmapImage(new Uri("pack://application:,,,/PRO.SoundTools;component/Resources/TheoryAmpOff.PNG"));
                 }
                 else
                 {
-                    return new BitmapImage(new Uri("pack://application:,,, /PRO.SoundTools;component/Resources/TheoryAmpOn.PNG"));
+                    return new BitmapImage(new Uri("pack://application:,,,/PRO.SoundTools;component/Resources/TheoryAmpOn.PNG"));
                 }
 
             }
@@ -445,8 +440,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                         // Any exception from this write or from the restart dialog is caught
                         // below.
                         WriteParameterRamToFlash(true);
-                        RestartAmpOutOfSync restartAmpOutOfSync =
-                            new RestartAmpOutOfSync(_wizardView)
+                        AmpOutOfSync restartAmpOutOfSync =
+                            new AmpOutOfSync(_wizardView)
                             {
                                 WindowStartupLocation = WindowStartupLocation.CenterOwner
                             };

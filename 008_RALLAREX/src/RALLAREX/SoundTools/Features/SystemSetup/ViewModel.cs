@@ -10,11 +10,7 @@ using System.Windows.Controls;
 using RALBEVAN.Events;
 using RALBEVAN.RENNEDOR.Library_Objects;
 using RALBEVAN.RENNEDOR.Library_Objects.BaseObjects;
-using RALBEVAN.RENNEDOR.Library_Objects.Enumerations;
 using RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX;
-using RALBEVAN.RENNEDOR.Library_Objects.Commands;
-using RALBEVAN.RENNEDOR.Library;
-using RALBEVAN.RENNEDOR.Library.RALLAREX;
 using RALBEVAN.Devices;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -33,10 +29,6 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
     using RALBEVAN.Events;
     using RALBEVAN.Framework;
     using RALBEVAN.Framework.Commands;
-    using RALBEVAN.Framework.Services;
-    using RALBEVAN.Communication.RALLAREX;
-    using RALBEVAN.RENNEDOR.Library.RALLAREX;
-    using RALBEVAN.Utils;
     
     public partial class ViewModel : WorkspaceViewModel, IEventTarget, INotifyPropertyChanged
     {

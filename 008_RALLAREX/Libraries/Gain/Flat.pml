@@ -1,0 +1,20 @@
+<?xml version="1.0" encoding="utf-8"?>
+<Gain xmlns="RALBEVAN.RENNEDOR_Library_Creator.LibraryEntriesRALLAREX.Gain">
+  <Name>Flat</Name>
+  <GainObject>
+    <Size>1</Size>
+    <ChannelAddressName>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME1_GAINALGNS145X9GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME2_GAINALGNS145X10GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME3_GAINALGNS145X11GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME4_GAINALGNS145X12GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME5_GAINALGNS145X13GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME6_GAINALGNS145X14GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME7_GAINALGNS145X15GAIN_ADDR</string>
+      <string>MOD_INSTALLER_CONTROLS_INSTALLERVOLUME8_GAINALGNS145X16GAIN_ADDR</string>
+    </ChannelAddressName>
+    <ParameterList>
+      <BaseParameter><Data>0x01, 0x00, 0x00, 0x00, </Data></BaseParameter>
+    </ParameterList>
+  </GainObject>
+</Gain>
