@@ -2,6 +2,10 @@ using System.IO;
 using System.Linq;
 using RALBEVAN.RENNEDOR.Library_Objects;
 
+// The tests share the installed library, the servers and the FTDI stand-in's adapter list, so
+// they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Puts the shipped speaker library (008_RALLAREX/Libraries) exactly where Library.RootPath() points.
 /// On Linux the code's backslashes are part of the names: a file the code opens by name, such as

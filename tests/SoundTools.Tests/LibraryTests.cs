@@ -102,7 +102,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void InitReportsIsOldWhenLocalLibraryIsMissingOrOlder()
+    public void InitReportsIsOldOnlyWhenLocalLibraryIsMissingOrOlder()
     {
         Servers("start");
         try

@@ -62,7 +62,7 @@ namespace RALLAREX.SoundTools.Design.UserControls
             {
                 // Process.Start passes the hyperlink's address to the shell, which opens it with
                 // the default handler for that scheme.
-                Process.Start(hL.NavigateUri.ToString());
+                Process.Start(new ProcessStartInfo(hL.NavigateUri.ToString()) { UseShellExecute = true });
             }
 
         }

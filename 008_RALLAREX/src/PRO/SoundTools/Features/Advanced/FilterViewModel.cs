@@ -145,6 +145,11 @@ namespace RALLAREX.SoundTools.Features.Advanced
             get { return App.ValueLimits.EqCustomFilterGainMaximum; }
         }
 
+        public double GainMin
+        {
+            get { return App.ValueLimits.EqCustomFilterGainMinimum; }
+        }
+
         public bool Bypass
         {
             get { return _Filter.ByPass; }

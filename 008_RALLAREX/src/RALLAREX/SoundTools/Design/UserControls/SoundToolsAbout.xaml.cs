@@ -79,7 +79,7 @@ namespace RALLAREX.SoundTools.Design.UserControls
             // Process.Start hands the URI to the shell, which opens it with the default handler
             // for that scheme.
             if (link != null)
-                Process.Start(link.NavigateUri.ToString());
+                Process.Start(new ProcessStartInfo(link.NavigateUri.ToString()) { UseShellExecute = true });
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace RALLAREX.SoundTools.Features.Gain
     public partial class View : Window
     {
         /// <summary>
-        /// Both controls bind DB with UpdateSourceTrigger=Explicit, so the view model sees a new
+        /// Both controls bind Gain with UpdateSourceTrigger=Explicit, so the view model sees a new
         /// value only when the handlers below call UpdateSource.
         /// </summary>
         public View()
@@ -36,7 +36,7 @@ namespace RALLAREX.SoundTools.Features.Gain
         }
 
         /// <summary>
-        /// Writes DB only when the mouse is released, not for every position during a drag.
+        /// Writes Gain only when the mouse is released, not for every position during a drag.
         /// </summary>
         private void GainSliderOnLeftMouseButtonReleased(object sender, MouseButtonEventArgs e)
         {

@@ -1422,8 +1422,8 @@ namespace RALLAREX.SoundTools.Features.Main {
             ShowSimpleProgress("Bridging Channel 5 to 6", () => {
                App.AmpInstance.Channel5.IsBridged = value;
                App.AmpInstance.Channel6.IsBridged = value;
-               App.AmpInstance.Channel5.Power.Level = App.AmpInstance.GetSpeakerPowerModule(5, App.AmpInstance.Channel3.Speaker.CompressorThreshold100w, App.AmpInstance.Channel5.Speaker.IsSub);
-               App.AmpInstance.Channel6.Power.Level = App.AmpInstance.GetSpeakerPowerModule(6, App.AmpInstance.Channel3.Speaker.CompressorThreshold100w, App.AmpInstance.Channel6.Speaker.IsSub);
+               App.AmpInstance.Channel5.Power.Level = App.AmpInstance.GetSpeakerPowerModule(5, App.AmpInstance.Channel5.Speaker.CompressorThreshold100w, App.AmpInstance.Channel5.Speaker.IsSub);
+               App.AmpInstance.Channel6.Power.Level = App.AmpInstance.GetSpeakerPowerModule(6, App.AmpInstance.Channel6.Speaker.CompressorThreshold100w, App.AmpInstance.Channel6.Speaker.IsSub);
                App.AmpInstance.UpdateBridgeState(5);
 
                Signal("PowerChan5");
@@ -1445,8 +1445,8 @@ namespace RALLAREX.SoundTools.Features.Main {
             ShowSimpleProgress("Bridging Channel 7 to 8", () => {
                App.AmpInstance.Channel7.IsBridged = value;
                App.AmpInstance.Channel8.IsBridged = value;
-               App.AmpInstance.Channel7.Power.Level = App.AmpInstance.GetSpeakerPowerModule(7, App.AmpInstance.Channel3.Speaker.CompressorThreshold100w, App.AmpInstance.Channel7.Speaker.IsSub);
-               App.AmpInstance.Channel8.Power.Level = App.AmpInstance.GetSpeakerPowerModule(8, App.AmpInstance.Channel3.Speaker.CompressorThreshold100w, App.AmpInstance.Channel8.Speaker.IsSub);
+               App.AmpInstance.Channel7.Power.Level = App.AmpInstance.GetSpeakerPowerModule(7, App.AmpInstance.Channel7.Speaker.CompressorThreshold100w, App.AmpInstance.Channel7.Speaker.IsSub);
+               App.AmpInstance.Channel8.Power.Level = App.AmpInstance.GetSpeakerPowerModule(8, App.AmpInstance.Channel8.Speaker.CompressorThreshold100w, App.AmpInstance.Channel8.Speaker.IsSub);
                App.AmpInstance.UpdateBridgeState(7);
 
                Signal("PowerChan7");
@@ -2609,7 +2609,7 @@ namespace RALLAREX.SoundTools.Features.Main {
          string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\TechSupport.pdf";
 
          if (File.Exists(path)) {
-            Process.Start(path);
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
          }
       }
 
@@ -2625,7 +2625,7 @@ namespace RALLAREX.SoundTools.Features.Main {
          string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\RallarexHelpFile.pdf";
 
          if (File.Exists(path)) {
-            Process.Start(path);
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
          }
       }
 

@@ -1657,7 +1657,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             {
                 if (!viewModel.IsAmpConnected)
                 {
-                    new ErrorMessageWindow("RALLAREX was disconnected while being updated.  Please reconnect RALLAREX", this);    
+                    new ErrorMessageWindow("RALLAREX was disconnected while being updated.  Please reconnect RALLAREX", this).ShowDialog();    
                 }
             }
         }

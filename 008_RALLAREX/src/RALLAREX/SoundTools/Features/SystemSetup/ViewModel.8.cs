@@ -278,7 +278,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
 
             //If the file exists the process starts
             if (System.IO.File.Exists(filePath))
-                System.Diagnostics.Process.Start(filePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         /// <summary>
