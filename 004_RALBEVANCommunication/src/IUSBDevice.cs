@@ -11,7 +11,6 @@ namespace RALBEVAN.Communication
     {
         List<string> DeviceList { get; }
         void ScanForAmplifiers();
-        int DeviceCount { get; }
         USBDevice DeviceInfo { get; }
         bool ConnectToAmplifier(string description);
         bool IsPortOpened { get; }
@@ -20,7 +19,6 @@ namespace RALBEVAN.Communication
         event EventHandler<USBDataAvailableEventArg> DataAvailable;
         void PollDeviceForData();
         List<byte> ReadData();
-        string DumpData(byte[] data);
         event EventHandler<StatusMessageEventArg> StatusMessage;
         void DisconnectFromAmplifier();
         void Log(string message, bool sysLog = false);
