@@ -1,3 +1,4 @@
+using RALLAREX.SoundTools.Features.SystemSetup;
 using System;
 using System.ComponentModel;
 using System.Linq;
