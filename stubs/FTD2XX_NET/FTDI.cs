@@ -85,54 +85,10 @@ namespace FTD2XX_NET
 
         private const string FirmwareVersion = "1.00";
 
-        // The factory default configuration of RALLAREX.SoundTools.Model.RennedorConfiguration.
+        // A unit fresh from the factory: marked new, so the program configures its channels from
+        // its own defaults and ignores the rest of the text.
         private const string FactoryConfigurationXml =
-           "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n" +
-          "<!-- Contoso Acoustics Configuration Schema -->" +
-          "<rallarex:RALLAREX xmlns:rallarex=\"urn:rallarex-configuration\" \r\n" +
-          "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" \r\n" +
-          "xsi:schemaLocation=\"RennedorConfiguration.xsd\" \r\n" +
-          "\tmodel=\"RALLAREX-3316\" \r\n" +
-          "\tlastUpdate=\"2020-02-04\"\r\n" +
-           "    configXmlVersion=\"2.3\"\r\n" +
-           "    isWizard=\"False\"\r\n" +
-           "    proMode=\"False\"\r\n" +
-          "    newAmp=\"True\"\r\n" +
-          "\tchannels=\"8\">\r\n" +
-
-          "  <rallarex:channel\r\n" +
-          "\tchannelAttrs=\"1,0,0,10.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-          "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel \r\n" +
-          "\tchannelAttrs=\"2,0,0,11.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel\r\n" +
-          "\tchannelAttrs=\"3,0,0,14.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel\r\n" +
-          "\tchannelAttrs=\"4,0,0,15.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel\r\n" +
-          "\tchannelAttrs=\"5,0,0,16.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel \r\n" +
-          "\tchannelAttrs=\"6,0,0,17.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel\r\n" +
-          "\tchannelAttrs=\"7,0,0,18.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "  <rallarex:channel\r\n" +
-          "\tchannelAttrs=\"8,0,0,19.1.1,124.1.0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,\r\n" +
-          "                   0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,53.1.1,0,100,1,0,False,0,100,1,0,False,\"\r\n" +
-            "\tstatus=\"N/A\" />\r\n" +
-          "</rallarex:RALLAREX>";
+            "<rallarex:RALLAREX xmlns:rallarex=\"urn:rallarex-configuration\" configXmlVersion=\"2.3\" newAmp=\"True\" channels=\"8\" />";
 
         // What each write command last carried; each read command returns its write's entry.
         private readonly Dictionary<Code, byte[]> _stored = new Dictionary<Code, byte[]>
