@@ -216,6 +216,9 @@ namespace RALLAREX.SoundTools.Features.Main {
 
          Signal("LoadedFile");
          Signal("LoadedFileChanged");
+         Signal("StatusText");
+         Signal("XScaleValue");
+         Signal("YScaleValue");
 
          // Each call adds these port handlers again, so this must run only once per port, or every
          // message is logged twice.
