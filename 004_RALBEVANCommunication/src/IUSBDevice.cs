@@ -18,7 +18,6 @@ namespace RALBEVAN.Communication
         event EventHandler<ProgressEventArg> ProgressChange;
         event EventHandler<USBDataAvailableEventArg> DataAvailable;
         void PollDeviceForData();
-        List<byte> ReadData();
         event EventHandler<StatusMessageEventArg> StatusMessage;
         void DisconnectFromAmplifier();
         void Log(string message, bool sysLog = false);

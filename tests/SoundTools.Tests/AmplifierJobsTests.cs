@@ -145,11 +145,12 @@ public class AmplifierJobsTests : IDisposable
     public void QueriedConfigurationReachesTheLogText()
     {
         var m = Connect();
+        var configuration = ReadConfiguration(m);
         var log = new List<string>();
         m.Device.DataAvailable += (s, e) => log.Add(string.Concat(e.ReadData.Skip(8).Select(DataManager.GetCharString)));
         Send(m, Cmd.QueryConfig, None, out _, Rsp.ConfigXmlStart, Rsp.ConfigXmlEnd);
         m.FlushResponses();
-        Assert.Equal(new[] { ReadConfiguration(m), "" }, log);
+        Assert.Equal(new[] { "", configuration, "" }, log);
     }
 
     // Update: the shipped parameter RAM patched by each channel (ReplaceParameterRamValues; here
@@ -244,7 +245,7 @@ public class AmplifierJobsTests : IDisposable
         m.Device.DataAvailable += (s, e) => shown.Add(e.ReadData);
         Send(m, Cmd.QueryBootMemory, None, out _, Rsp.BootMemoryStart, Rsp.BootMemoryEnd);
         m.FlushResponses();
-        Assert.Equal(image, shown[0].Skip(8));
+        Assert.Equal(image, shown[1].Skip(8));
     }
 
     // The start: PRO=TRUE (or ADMIN=TRUE) unlocks only when PASSWORD equals the local library's

@@ -89,19 +89,28 @@ public class CommunicationTests : IDisposable
         Assert.Equal(DeviceCommand.DisplayCompletedSuccessfully, Send(m, DeviceCommand.LcdDisplayStatus, new byte[0], out _, expected).Command);
     }
 
+    // Every packet read reaches the DataAvailable listeners (the command window), header included:
+    // a query returns at its Start packet, and Read Firmware Responses shows the content and End;
+    // a register read (as ReadDspRegisterThread sends it) hands on its reply.
     [Fact]
-    public void QueryStreamIsLeftForFlushResponsesToShow()
+    public void EveryPacketReadReachesDataAvailable()
     {
         var m = Connect();
         var shown = new List<byte[]>();
         m.Device.DataAvailable += (s, e) => shown.Add(e.ReadData);
         var header = Send(m, DeviceCommand.QueryFirmware, new byte[0], out var reply, DeviceResponse.FirmwareStart, DeviceResponse.FirmwareEnd);
         Assert.Equal(DeviceResponse.FirmwareStart, (DeviceResponse)header.Command);
+        Assert.Single(shown);
         m.FlushResponses();
         Send(m, DeviceCommand.GetFirmwareVersion, new byte[0], out reply, DeviceResponse.FirmwareInformation);
-        Assert.Equal(2, shown.Count);
-        Assert.Equal(reply, shown[0].Skip(8));
-        Assert.Equal(8, shown[1].Length);
+        Assert.Equal(4, shown.Count);
+        Assert.Equal(reply, shown[1].Skip(8));
+        Assert.Equal(8, shown[2].Length);
+
+        Send(m, DeviceCommand.WriteDSPRegisterMemory, new byte[] { 0x12, 0x34, 0, 0, 0x80, 0 }, out _, WriteReplies);
+        header = Send(m, DeviceCommand.ReadDSPRegisterMemory, new byte[] { 0x12, 0x34, 4, 0 }, out reply, DeviceResponse.RegisterMemoryInformation, DeviceResponse.Comment);
+        Assert.Equal(header.Command, (DeviceCommand)BitConverter.ToInt32(shown[^1], 0));
+        Assert.Equal(new byte[] { 0, 0, 0x80, 0 }, shown[^1].Skip(8));
     }
 
     [Fact]

@@ -11,8 +11,8 @@ namespace RALBEVAN.Devices
     /// </summary>
     public class RennedorProtocolManager
     {
-        // ReadData sleeps 100 ms when nothing is waiting, so 50 empty reads end the wait after about
-        // five seconds of silence.
+        // PollDeviceForData sleeps 100 ms when nothing is waiting, so 50 empty polls end the wait
+        // after about five seconds of silence.
         private const int MaxIdleReads = 50;
 
         // Writes the unit keeps over a power cycle; the adapter waits longer after their chunks.
@@ -54,9 +54,10 @@ namespace RALBEVAN.Devices
         }
 
         /// <summary>
-        /// Writes the packet, then reads until a reply whose code is in expectedResponses arrives;
-        /// other packets are skipped. header and data are set to that reply's header and payload,
-        /// and stay as they were when none arrives. Returns whether the packet was written.
+        /// Writes the packet, then polls until a reply whose code is in expectedResponses arrives;
+        /// other packets are skipped. Each read raises the device's DataAvailable, so the other
+        /// listeners get every packet too. header and data are set to that reply's header and
+        /// payload, and stay as they were when none arrives. Returns whether the packet was written.
         /// </summary>
         public bool WriteDeviceAndReadResponse(RennedorWorkPacket packet, List<DeviceResponse> expectedResponses,
                                                ref RennedorPacketHeader header, ref List<byte> data)
@@ -68,33 +69,44 @@ namespace RALBEVAN.Devices
                     return false;
                 }
                 var received = new List<byte>();
-                for (var idle = 0; idle < MaxIdleReads;)
+                byte[] read = null;
+                System.EventHandler<USBDataAvailableEventArg> onData = (s, e) => read = e.ReadData;
+                Device.DataAvailable += onData;
+                try
                 {
-                    var read = Device.ReadData();
-                    if (read == null)
+                    for (var idle = 0; idle < MaxIdleReads;)
                     {
-                        idle++;
-                        continue;
-                    }
-                    idle = 0;
-                    received.AddRange(read);
-                    while (received.Count >= RennedorPacketHeader.Size)
-                    {
-                        var replyHeader = new RennedorPacketHeader(received.ToArray(), 0);
-                        var packetSize = RennedorPacketHeader.Size + replyHeader.Length;
-                        if (received.Count < packetSize)
+                        read = null;
+                        Device.PollDeviceForData();
+                        if (read == null)
                         {
-                            break;
+                            idle++;
+                            continue;
                         }
-                        var payload = received.GetRange(RennedorPacketHeader.Size, replyHeader.Length);
-                        received.RemoveRange(0, packetSize);
-                        if (expectedResponses.Contains((DeviceResponse)replyHeader.Command))
+                        idle = 0;
+                        received.AddRange(read);
+                        while (received.Count >= RennedorPacketHeader.Size)
                         {
-                            header = replyHeader;
-                            data = payload;
-                            return true;
+                            var replyHeader = new RennedorPacketHeader(received.ToArray(), 0);
+                            var packetSize = RennedorPacketHeader.Size + replyHeader.Length;
+                            if (received.Count < packetSize)
+                            {
+                                break;
+                            }
+                            var payload = received.GetRange(RennedorPacketHeader.Size, replyHeader.Length);
+                            received.RemoveRange(0, packetSize);
+                            if (expectedResponses.Contains((DeviceResponse)replyHeader.Command))
+                            {
+                                header = replyHeader;
+                                data = payload;
+                                return true;
+                            }
                         }
                     }
+                }
+                finally
+                {
+                    Device.DataAvailable -= onData;
                 }
                 StatusMessage(this, new StatusMessageEventArg("No response to " + packet.Command + "."));
                 return true;
