@@ -72,42 +72,37 @@ namespace RALBEVAN.Devices
                 byte[] read = null;
                 System.EventHandler<USBDataAvailableEventArg> onData = (s, e) => read = e.ReadData;
                 Device.DataAvailable += onData;
-                try
+                for (var idle = 0; idle < MaxIdleReads;)
                 {
-                    for (var idle = 0; idle < MaxIdleReads;)
+                    read = null;
+                    Device.PollDeviceForData();
+                    if (read == null)
                     {
-                        read = null;
-                        Device.PollDeviceForData();
-                        if (read == null)
+                        idle++;
+                        continue;
+                    }
+                    idle = 0;
+                    received.AddRange(read);
+                    while (received.Count >= RennedorPacketHeader.Size)
+                    {
+                        var replyHeader = new RennedorPacketHeader(received.ToArray(), 0);
+                        var packetSize = RennedorPacketHeader.Size + replyHeader.Length;
+                        if (received.Count < packetSize)
                         {
-                            idle++;
-                            continue;
+                            break;
                         }
-                        idle = 0;
-                        received.AddRange(read);
-                        while (received.Count >= RennedorPacketHeader.Size)
+                        var payload = received.GetRange(RennedorPacketHeader.Size, replyHeader.Length);
+                        received.RemoveRange(0, packetSize);
+                        if (expectedResponses.Contains((DeviceResponse)replyHeader.Command))
                         {
-                            var replyHeader = new RennedorPacketHeader(received.ToArray(), 0);
-                            var packetSize = RennedorPacketHeader.Size + replyHeader.Length;
-                            if (received.Count < packetSize)
-                            {
-                                break;
-                            }
-                            var payload = received.GetRange(RennedorPacketHeader.Size, replyHeader.Length);
-                            received.RemoveRange(0, packetSize);
-                            if (expectedResponses.Contains((DeviceResponse)replyHeader.Command))
-                            {
-                                header = replyHeader;
-                                data = payload;
-                                return true;
-                            }
+                            Device.DataAvailable -= onData;
+                            header = replyHeader;
+                            data = payload;
+                            return true;
                         }
                     }
                 }
-                finally
-                {
-                    Device.DataAvailable -= onData;
-                }
+                Device.DataAvailable -= onData;
                 StatusMessage(this, new StatusMessageEventArg("No response to " + packet.Command + "."));
                 return true;
             }
