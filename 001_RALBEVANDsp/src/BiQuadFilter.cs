@@ -152,7 +152,7 @@ namespace RALBEVAN.Dsp
 
 			vis.a0 = 1 + vis.alpha / vis.A;
 			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
-			vis.a2 = -(1 - vis.alpha) / vis.a0;
+			vis.a2 = -(1 - vis.alpha / vis.A) / vis.a0;
 			vis.b0 = (1 - vis.cosw0) * vis.A / 2 / vis.a0;
 			vis.b1 = (1 - vis.cosw0) * vis.A / vis.a0;
 			vis.b2 = (1 - vis.cosw0) * vis.A / 2 / vis.a0;
@@ -179,7 +179,7 @@ namespace RALBEVAN.Dsp
 
 			vis.A = Math.Pow(10, dbGain / 20); //gain(db)= 20log10(A1/a2)
 
-			vis.a0 = 1 + vis.alpha / vis.A;
+			vis.a0 = 1 + vis.alpha;
 			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
 			vis.a2 = -(1 - vis.alpha) / vis.a0;
 			vis.b0 = (1 + vis.cosw0) * vis.A / 2 / vis.a0;
