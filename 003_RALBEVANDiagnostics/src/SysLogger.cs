@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Text;
+using System.Globalization;
 
 namespace RALBEVAN.Diagnostics
 {
@@ -54,7 +55,7 @@ namespace RALBEVAN.Diagnostics
             var assemblyName = info.Module.ScopeName.Split('.')[0];
 
             // Example result: "Mar 05 14:02:09 HOST App[1234]: [Worker.Run] done".
-            return String.Format("{0} {1} {2}[{3}]: [{4}] {5}", DateTime.Now.ToString("MMM dd HH:mm:ss"), Environment.MachineName, assemblyName, Process.GetCurrentProcess().Id, classMethodName, message);
+            return String.Format("{0} {1} {2}[{3}]: [{4}] {5}", DateTime.Now.ToString("MMM dd HH:mm:ss", CultureInfo.InvariantCulture), Environment.MachineName, assemblyName, Process.GetCurrentProcess().Id, classMethodName, message);
         }
 
         /* Send data to syslog server */
