@@ -43,10 +43,10 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
         public BaseObject(BaseObject baseObjectToCopy)
         {
             _size = baseObjectToCopy.Size;
-            // The name and address arrays are shared with the source object, while parameters are
-            // cloned.
+            // The name array is shared with the source object, while the address array and
+            // parameters are copied.
             _channelAddressNames = baseObjectToCopy.ChannelAddressName;
-            _channelAddress = baseObjectToCopy.ChannelAddress;
+            _channelAddress = baseObjectToCopy.ChannelAddress == null ? null : (UInt32[])baseObjectToCopy.ChannelAddress.Clone();
 
             // more complex copy so that parameters list reference new objects
             _parameterList = new List<BaseParameter>();
