@@ -94,6 +94,9 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
       BaseParameter newBaseParameter = new BaseParameter();
       newBaseParameter.Data = this.Data;
       newBaseParameter.Address = this.Address;
+      newBaseParameter.PageNumber = this.PageNumber;
+      newBaseParameter.ParameterName = this.ParameterName;
+      newBaseParameter.CellName = this.CellName;
 
       return newBaseParameter;
     }
