@@ -53,9 +53,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
             ftpClient.Credentials = new NetworkCredential(LibrarayFtpUser, LibrarayFtpPassword) as ICredentials;
 
             // read the specified file in the local machine as an array of bytes
-            StreamReader fileReader = new StreamReader(FileNameFullPath);
-            byte[] byteFile = Encoding.UTF8.GetBytes(fileReader.ReadToEnd());
-            fileReader.Close();
+            byte[] byteFile = File.ReadAllBytes(FileNameFullPath);
 
             // set the payload of the FTP
             ftpClient.ContentLength = byteFile.Length;
@@ -134,6 +132,8 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
                 ZipEntry theEntry;
                 while ((theEntry = digest.GetNextEntry()) != null)
                 {
+                    if (!Path.GetFullPath(s + theEntry.Name).StartsWith(Path.GetFullPath(s), StringComparison.OrdinalIgnoreCase))
+                        continue;
                     String directoryName = Path.GetDirectoryName(theEntry.Name);
                     String fileName = Path.GetFileName(theEntry.Name);
                     Directory.CreateDirectory(s + directoryName);
