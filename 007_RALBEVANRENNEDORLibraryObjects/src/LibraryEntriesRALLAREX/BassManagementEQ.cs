@@ -233,6 +233,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         public int CompareTo(BassManagementEQ other)
         {
+            if (object.ReferenceEquals(other, null))
+            {
+                // Any entry sorts after null.
+                return 1;
+            }
             // Invariant culture keeps '.' as the separator, which System.Version needs. The float
             // is rounded to one decimal first, so 2.04 and 2.0 both become "2.0" and compare
             // equal. A negative Version makes the System.Version constructor throw.
