@@ -12,7 +12,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         private void loadParamAddresses(string paramFile)
         {
-            Dictionary<uint, BaseParameter> bpList = new Dictionary<uint, BaseParameter>();
+            Dictionary<uint, BaseParameter> bpList = _parameterList;
             byte pageNumber = 1;
             string firstParameterCellName = "Sender    = SECOND_PAGE_ENABLE".Trim().ToUpper();
 
@@ -130,7 +130,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
                     string[] dataPacket = fileLine.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
                     try
                     {                        
-                        _dspBlockBaseAddresses.Add(Convert.ToUInt32(dataPacket[2]), dataPacket[1]);
+                        _dspBlockBaseAddresses.Add(dataPacket[2].StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? Convert.ToUInt32(dataPacket[2], 16) : Convert.ToUInt32(dataPacket[2]), dataPacket[1]);
                     }
                     catch{}
                 }
