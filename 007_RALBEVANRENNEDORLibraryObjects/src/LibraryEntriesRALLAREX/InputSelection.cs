@@ -69,7 +69,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         /// </summary>
         public static bool Serialize(InputSelection inputSelection, String fileName)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!String.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 
             XmlSerializer serializer = new XmlSerializer(typeof(InputSelection));
