@@ -13,8 +13,9 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         public static bool Serialize(Mute mute, string fileName)
         {
 
-            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileName)))
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fileName));
+            string directoryName = System.IO.Path.GetDirectoryName(fileName);
+            if (!string.IsNullOrEmpty(directoryName) && !System.IO.Directory.Exists(directoryName))
+                System.IO.Directory.CreateDirectory(directoryName);
 
             XmlSerializer serializer = new XmlSerializer(typeof(Mute));
             System.IO.TextWriter writer = new System.IO.StreamWriter(fileName);
