@@ -437,7 +437,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             }
            
             BiQuadFilter biQuad96_3 = BiQuadFilter.FromCoefficients(96000, 1f, 0f, 0f, 1, 0, 0);
-            _speakerEq3 = new BaseObject(_speakerEq2Size, _speakerEq2AddressNames);
+            _speakerEq3 = new BaseObject(_speakerEq3Size, _speakerEq3AddressNames);
             //Add unity vals
             _speakerEq3.InitParameterList();
             // Every group of the third EQ is filled with a unity pass-through, so this block
@@ -612,7 +612,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             success = success && SpeakerDelay.WriteDataRallarex(channelNumber, ref paramRam);
             success = success && SpeakerMute.WriteDataRallarex(channelNumber, ref paramRam);
 
-            success = success && SpeakerInvert.WriteDataRallarex(channelNumber, ref paramRam);
+            success = success && (SpeakerInvert == null || SpeakerInvert.WriteDataRallarex(channelNumber, ref paramRam));
             return success;
         }
 
