@@ -122,10 +122,9 @@ namespace PRO.SoundTools.Features.Main {
 
             _DataManager.USBDevicePort.StatusMessage  += StatusMessageAvailable;
             _DataManager.USBDevicePort.ProgressChange += OnProgressChange;
-            // Eight gain and EQ slots but only four delay slots. Gain and EQ indexes 0 to 7 map to
-            // channels 1 to 8, and delay indexes 0 to 3 map to channels 1 to 4.
+            // Eight gain, delay and EQ slots. Indexes 0 to 7 map to channels 1 to 8.
             ChannelGain     = new double[8];
-            ChannelDelay    = new double[4];
+            ChannelDelay    = new double[8];
             ChannelHasEq    = new string[8];
             EventBroker.AsObservable<GainReadEvent>().Do(OnGainChange).Subscribe();
             EventBroker.AsObservable<DelayReadEvent>().Do(OnDelayChange).Subscribe();
@@ -150,7 +149,7 @@ namespace PRO.SoundTools.Features.Main {
 
         private void OnDelayChange(DelayReadEvent delayEvent)
         {
-            // DelayChannel is 1-based, and ChannelDelay has 4 entries, so only channels 1 to 4 can
+            // DelayChannel is 1-based, and ChannelDelay has 8 entries, so channels 1 to 8 can
             // be stored here.
             ChannelDelay[delayEvent.DelayChannel - 1] = delayEvent.MS;
             Signal("ChannelDelay");
@@ -396,7 +395,7 @@ namespace PRO.SoundTools.Features.Main {
                     }
                 }
             }
-            else if (App.AmpInstance.HasProConfig && !App.IsPro)
+            else if (App.AmpInstance != null && App.AmpInstance.HasProConfig && !App.IsPro)
             {
                 result = new bool?(true);
                 if (!resetting)
@@ -489,7 +488,7 @@ namespace PRO.SoundTools.Features.Main {
         }
 
         /// <summary>
-        /// Reads only channels 1 to 4, matching the four-slot ChannelDelay array.
+        /// Reads only channels 1 to 4.
         /// </summary>
         void SetChannelDelayValues() {
             ChannelDelay[0] = CurrentAmplifier.Channel1.Delay.MS;
