@@ -47,6 +47,7 @@ namespace RALBEVAN.Devices
         DisplayCompletedSuccessfully = DeviceResponse.DisplayCompletedSuccessfully,
         FirmwareInformation = DeviceResponse.FirmwareInformation,
         ConfigurationDescription = DeviceResponse.ConfigurationDescription,
+        BridgeConfiguration = DeviceResponse.BridgeConfiguration,
         ACK = DeviceResponse.ACK,
         ResponseStatusGood = DeviceResponse.ResponseStatusGood,
         DeviceStatusActive = DeviceResponse.DeviceStatusActive,

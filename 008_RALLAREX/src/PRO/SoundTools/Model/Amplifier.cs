@@ -469,7 +469,8 @@ namespace PRO.SoundTools.Model
         public UpdateTaskGroup Restore(string fileName)
         {
             string configXml = File.ReadAllText(fileName);
-            ConfigureAmplifier(configXml);
+            if (!ConfigureAmplifier(configXml))
+                return new UpdateTaskGroup("Update Amplifier");
             return UpdateDsp(true);
         }
 
