@@ -1399,25 +1399,20 @@ namespace RALLAREX.SoundTools.Model
                 return;
             }
 
-            // These four run outside the try, so a failure here reaches the caller.
+            // A failure in any of these reaches the caller. Earlier writes stay applied and later
+            // ones are skipped; for example, a null CompensationInstaller2 leaves gain, mute and
+            // delay unwritten.
             this.Speaker.ReplaceParameterRamValues(channelNumber, ref parameterRam);
             this.Power.ReplaceParameterRamValues(channelNumber, ref parameterRam);
             this.Source.ReplaceParameterRamValues(channelNumber, ref parameterRam);
             this.Compensation.ReplaceParameterRamValues(channelNumber, ref parameterRam);
 
-            // Any exception here ends the remaining writes without being reported. Earlier writes
-            // stay applied and later ones are skipped; for example, a null CompensationInstaller2
-            // leaves gain, mute and delay unwritten.
-            try
-            {
-                this.CompensationInstaller1.ReplaceParameterRamValues(channelNumber, ref parameterRam);
-                this.CompensationInstaller2.ReplaceParameterRamValues(channelNumber, ref parameterRam);
-                this.CompensationInstaller3.ReplaceParameterRamValues(channelNumber, ref parameterRam);
-                this.Gain.ReplaceParameterRamValues(channelNumber, ref parameterRam);
-                this.Mute.ReplaceParameterRamValues(channelNumber, ref parameterRam);
-                this.Delay.ReplaceParameterRamValues(channelNumber, ref parameterRam);  
-            }
-            catch { }       
+            this.CompensationInstaller1.ReplaceParameterRamValues(channelNumber, ref parameterRam);
+            this.CompensationInstaller2.ReplaceParameterRamValues(channelNumber, ref parameterRam);
+            this.CompensationInstaller3.ReplaceParameterRamValues(channelNumber, ref parameterRam);
+            this.Gain.ReplaceParameterRamValues(channelNumber, ref parameterRam);
+            this.Mute.ReplaceParameterRamValues(channelNumber, ref parameterRam);
+            this.Delay.ReplaceParameterRamValues(channelNumber, ref parameterRam);  
         }
         #endregion
 
