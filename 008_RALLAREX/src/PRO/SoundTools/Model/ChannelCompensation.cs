@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -92,21 +93,21 @@ namespace PRO.SoundTools.Model
         /// <summary>
         /// Reads ten values starting at offset, in the order GetConfigString writes them after
         /// ShortKey. Fewer than offset + 10 elements, or text that does not parse, throws. Numbers
-        /// are parsed with the current culture, as they are formatted, so writing and reading must
+        /// are parsed with the invariant culture, as they are formatted, so writing and reading
         /// use the same culture.
         /// </summary>
         public void InitFromConfigXmlAttr(string[] attrs, int offset)
         {
-            CustomEQ1.Boost = float.Parse(attrs[offset]);
-            CustomEQ1.Frequency = float.Parse(attrs[offset + 1]);
-            CustomEQ1.Q = float.Parse(attrs[offset + 2]);
+            CustomEQ1.Boost = float.Parse(attrs[offset], CultureInfo.InvariantCulture);
+            CustomEQ1.Frequency = float.Parse(attrs[offset + 1], CultureInfo.InvariantCulture);
+            CustomEQ1.Q = float.Parse(attrs[offset + 2], CultureInfo.InvariantCulture);
             CustomEQ1.FilterType = (PRO.SoundTools.Features.Advanced.FilterViewModel.FilterType)int.Parse(attrs[offset + 3]);
             // bool.Parse accepts the "True"/"False" text that GetConfigString writes.
             CustomEQ1.ByPass = bool.Parse(attrs[offset + 4]);
 
-            CustomEQ2.Boost = float.Parse(attrs[offset + 5]);
-            CustomEQ2.Frequency = float.Parse(attrs[offset + 6]);
-            CustomEQ2.Q = float.Parse(attrs[offset + 7]);
+            CustomEQ2.Boost = float.Parse(attrs[offset + 5], CultureInfo.InvariantCulture);
+            CustomEQ2.Frequency = float.Parse(attrs[offset + 6], CultureInfo.InvariantCulture);
+            CustomEQ2.Q = float.Parse(attrs[offset + 7], CultureInfo.InvariantCulture);
             CustomEQ2.FilterType = (PRO.SoundTools.Features.Advanced.FilterViewModel.FilterType)int.Parse(attrs[offset + 8]);
             CustomEQ2.ByPass = bool.Parse(attrs[offset + 9]);
         }
@@ -121,15 +122,15 @@ namespace PRO.SoundTools.Model
         {
             var builder = new StringBuilder();
             builder.Append(ShortKey + ",");
-            builder.Append(CustomEQ1.Boost + ",");
-            builder.Append(CustomEQ1.Frequency + ",");
-            builder.Append(CustomEQ1.Q + ",");
+            builder.Append(CustomEQ1.Boost.ToString(CultureInfo.InvariantCulture) + ",");
+            builder.Append(CustomEQ1.Frequency.ToString(CultureInfo.InvariantCulture) + ",");
+            builder.Append(CustomEQ1.Q.ToString(CultureInfo.InvariantCulture) + ",");
             builder.Append((int)CustomEQ1.FilterType + ",");
             builder.Append(CustomEQ1.ByPass + ",");
 
-            builder.Append(CustomEQ2.Boost + ",");
-            builder.Append(CustomEQ2.Frequency + ",");
-            builder.Append(CustomEQ2.Q + ",");
+            builder.Append(CustomEQ2.Boost.ToString(CultureInfo.InvariantCulture) + ",");
+            builder.Append(CustomEQ2.Frequency.ToString(CultureInfo.InvariantCulture) + ",");
+            builder.Append(CustomEQ2.Q.ToString(CultureInfo.InvariantCulture) + ",");
             builder.Append((int)CustomEQ2.FilterType + ",");
             builder.Append(CustomEQ2.ByPass + ",");
 
