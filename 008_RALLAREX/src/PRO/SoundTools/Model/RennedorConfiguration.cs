@@ -106,13 +106,13 @@ namespace PRO.SoundTools.Model
 
         /// <summary>
         /// defaultValue only covers a missing attribute; a present value that fails to parse gives
-        /// 0, not the default. Parsing follows the current thread culture.
+        /// 0, not the default. Parsing uses the invariant culture.
         /// </summary>
         private float GetSafeAttrFloat(ref XmlAttributeCollection attributes, string attr, string defaultValue)
         {
             string attrValue = GetSafeAttrString(ref attributes, attr, defaultValue);
             float safeValue;
-            float.TryParse(attrValue, out safeValue);
+            float.TryParse(attrValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out safeValue);
             return (safeValue);
         }
 
