@@ -34,12 +34,12 @@ namespace RALLAREX.SoundTools.Visuals
 
         private void FilterSurfaceContainer_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.AddVisualChild(_Container);
+            this.RemoveVisualChild(_Container);
         }
 
         private void FilterSurfaceContainer_Loaded(object sender, RoutedEventArgs e)
         {
-            RemoveLogicalChild(_Container);
+            this.AddVisualChild(_Container);
         }
 
         private ContainerVisual _Container;
