@@ -29,7 +29,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 return;
             }
             var comboItem = combBox.Items.Cast<System.Windows.Controls.ListBoxItem>().
-                Where(e => e.Tag.ToString().ToUpper() == tag.ToUpper() || e.Tag.ToString().ToUpper() == tag.ToUpper() + " v1.0").FirstOrDefault();
+                Where(e => e.Tag.ToString().ToUpper() == tag.ToUpper() || e.Tag.ToString().ToUpper() == (tag + " v1.0").ToUpper()).FirstOrDefault();
             // If the item is null the RALLAREX Unit has a model that the 
             //manager does not know about
             if (comboItem == null)
