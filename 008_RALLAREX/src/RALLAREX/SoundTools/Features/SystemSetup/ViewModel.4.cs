@@ -411,7 +411,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 chunkSize = 64;
             if (flashWaitTime == 0 && !Int32.TryParse(ViewModel.GetSetting("UsbComFlashWaitTime"), out flashWaitTime))
                 flashWaitTime = 600;
-            if (chunkWaitTime == 0 && !Int32.TryParse(ViewModel.GetSetting("UsbComChunkSize"), out chunkWaitTime))
+            if (chunkWaitTime == 0 && !Int32.TryParse(ViewModel.GetSetting("UsbComChunkWaitTime"), out chunkWaitTime))
                 chunkWaitTime = 200;
             // Reconnects only when there is no protocol manager or its port is closed. An open
             // connection is reused.
