@@ -407,6 +407,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             // are marked dirty.
             _isDspDirty = true;
             _isFlashDirty = true;
+            SignalChangeSystemChannelLayout();
 
             Signal("ActivateTrimButton");
 
