@@ -1445,7 +1445,7 @@ namespace RALLAREX.SoundTools.Model
                                                              DeviceResponse.Comment, DeviceResponse.InvalidCommand
                                                          };
             protocolManager.WriteDeviceAndReadResponse(p, expectedResponses, ref header, ref response);
-            if (header != null && response.Count > 0)
+            if (header != null && header.Command == DeviceCommand.BridgeConfiguration && response.Count > 0)
             {
                 // The bridge flags sit in the fifth byte of the reply, the same offset
                 // WriteBridgeState fills. Bits 1, 2 and 3 hold pairs 3-4, 5-6 and 7-8, and bit 0
