@@ -60,6 +60,7 @@ namespace RALLAREX.SoundTools.Model
                 if (m_LibraryGain.DB != value)
                 {
                     m_LibraryGain.DB = value;
+                    m_LibraryGainBridged.DB = value - 6.0;
                     IsModified = true;
 
                     // Gain Events
@@ -96,7 +97,7 @@ namespace RALLAREX.SoundTools.Model
 
             m_LibraryGain.DB = DB;
             // The bridged entry sits 6 dB below the channel gain. For example, 0 dB gives -6 dB
-            // bridged. Later changes through DB do not touch the bridged entry.
+            // bridged. Later changes through DB keep the bridged entry 6 dB below.
             m_LibraryGainBridged.DB = DB - 6.0;
         }
 
