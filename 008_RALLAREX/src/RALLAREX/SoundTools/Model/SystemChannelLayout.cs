@@ -1,6 +1,7 @@
 using RALLAREX.SoundTools.Features.SystemSetup;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
 
@@ -256,75 +257,75 @@ namespace RALLAREX.SoundTools.Model
         }
 
         /// <summary>
-        /// Only channels still at -1 get a fresh DistanceToSpeaker. Assigned channels, including
-        /// those on 0, keep the object they already had. After a layout change, values survive for
-        /// speakers that remain in use. On a new instance with a known layout, those speakers'
-        /// distances stay null until set through their properties.
+        /// Channels still at -1, and speakers without a distance object, get a fresh
+        /// DistanceToSpeaker. Assigned channels, including those on 0, keep the object they already
+        /// had. After a layout change, values survive for speakers that remain in use. On a new
+        /// instance every speaker gets a distance object.
         /// </summary>
         private void ResetDistances()
         {
-            if (leftChannelNumber == -1)
+            if (leftChannelNumber == -1 || distanceToLeftSpeaker == null)
             {
                 distanceToLeftSpeaker = new DistanceToSpeaker();
             }
 
-            if (rightChannelNumber == -1)
+            if (rightChannelNumber == -1 || distanceToRightSpeaker == null)
             {
                 distanceToRightSpeaker = new DistanceToSpeaker();
             }
 
-            if (centerChannelNumber == -1)
+            if (centerChannelNumber == -1 || distanceToCenterSpeaker == null)
             {
                 distanceToCenterSpeaker = new DistanceToSpeaker();
             }
 
-            if (leftSubChannelNumber == -1)
+            if (leftSubChannelNumber == -1 || distanceToLeftSubSpeaker == null)
             {
                 distanceToLeftSubSpeaker = new DistanceToSpeaker();
             }
 
-            if (rightSubChannelNumber == -1)
+            if (rightSubChannelNumber == -1 || distanceToRightSubSpeaker == null)
             {
                 distanceToRightSubSpeaker = new DistanceToSpeaker();
             }
 
-            if (centerFrontSubChannelNumber == -1)
+            if (centerFrontSubChannelNumber == -1 || distanceToCenterSubSpeaker == null)
             {
                 distanceToCenterSubSpeaker = new DistanceToSpeaker();
             }
 
 
-            if (rearSubChannelNumber == -1)
+            if (rearSubChannelNumber == -1 || distanceToRearSubSpeaker == null)
             {
                 distanceToRearSubSpeaker = new DistanceToSpeaker();
             }
 
-            if (leftSideChannelNumber == -1)
+            if (leftSideChannelNumber == -1 || distanceToLeftSideSpeaker == null)
             {
                 distanceToLeftSideSpeaker = new DistanceToSpeaker();
             }
 
-            if (rightSideChannelNumber == -1)
+            if (rightSideChannelNumber == -1 || distanceToRightSideSpeaker == null)
             {
                 distanceToRightSideSpeaker = new DistanceToSpeaker();
             }
 
-            if (leftTopChannelNumber == -1)
+            if (leftTopChannelNumber == -1 || distanceToLeftTopSpeaker == null)
             {
                 distanceToLeftTopSpeaker = new DistanceToSpeaker();
             }
 
-            if (rightTopChannelNumber == -1)
+            if (rightTopChannelNumber == -1 || distanceToRightTopSpeaker == null)
             {
                 distanceToRightTopSpeaker = new DistanceToSpeaker();
             }
 
-            if (leftRearChannelNumber == -1)
+            if (leftRearChannelNumber == -1 || distanceToLeftRearSpeaker == null)
             {
                 distanceToLeftRearSpeaker = new DistanceToSpeaker();
             }
 
-            if (rightRearChannelNumber == -1)
+            if (rightRearChannelNumber == -1 || distanceToRightRearSpeaker == null)
             {
                 distanceToRightRearSpeaker = new DistanceToSpeaker();
             }
@@ -440,9 +441,9 @@ namespace RALLAREX.SoundTools.Model
             // channel 0 therefore always saves as -1, even if a distance was set for it.
             if ((dist != null) && (channel > 0))
             {
-                distanceToChair += dist.DistanceToChair.ToString() + ",";
-                distanceToWall += dist.DistanceToWall.ToString() + ",";
-                distanceToCorner += dist.DistanceToCorner.ToString() + ",";
+                distanceToChair += dist.DistanceToChair.ToString(CultureInfo.InvariantCulture) + ",";
+                distanceToWall += dist.DistanceToWall.ToString(CultureInfo.InvariantCulture) + ",";
+                distanceToCorner += dist.DistanceToCorner.ToString(CultureInfo.InvariantCulture) + ",";
             }
             else
             {
@@ -457,7 +458,7 @@ namespace RALLAREX.SoundTools.Model
         /// Token positions 0 to 12 must match the order written by GetDistanceString. The trailing
         /// comma gives a 14th, empty token that is never read. A shorter list leaves the later
         /// speakers unchanged. An empty token within 0 to 12 throws FormatException. Values are
-        /// parsed with the current culture, as ToString wrote them. Speakers whose distance is null
+        /// parsed with the invariant culture, as ToString wrote them. Speakers whose distance is null
         /// are skipped.
         /// </summary>
         public bool SetDistances(string distanceToChair, string distanceToWall, string distanceToCorner)
@@ -470,15 +471,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 0;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToLeftSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToLeftSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToLeftSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToLeftSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToLeftSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToLeftSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -487,15 +488,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 1;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToRightSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToRightSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToRightSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToRightSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToRightSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToRightSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToCenterSpeaker != null)
@@ -503,15 +504,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 2;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToCenterSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToCenterSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToCenterSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToCenterSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToCenterSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToCenterSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToLeftSubSpeaker != null)
@@ -519,15 +520,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 3;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToLeftSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToLeftSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToLeftSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToLeftSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToLeftSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToLeftSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -536,15 +537,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 4;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToRightSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToRightSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToRightSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToRightSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToRightSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToRightSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToCenterSubSpeaker != null)
@@ -552,15 +553,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 5;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToCenterSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToCenterSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToCenterSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToCenterSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToCenterSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToCenterSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToRearSubSpeaker != null)
@@ -568,15 +569,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 6;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToRearSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToRearSubSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToRearSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToRearSubSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToRearSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToRearSubSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToLeftSideSpeaker != null)
@@ -584,15 +585,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 7;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToLeftSideSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToLeftSideSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToLeftSideSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToLeftSideSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToLeftSideSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToLeftSideSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -601,15 +602,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 8;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToRightSideSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToRightSideSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToRightSideSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToRightSideSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToRightSideSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToRightSideSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToLeftTopSpeaker != null)
@@ -617,15 +618,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 9;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToLeftTopSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToLeftTopSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToLeftTopSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToLeftTopSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToLeftTopSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToLeftTopSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -634,15 +635,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 10;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToRightTopSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToRightTopSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToRightTopSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToRightTopSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToRightTopSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToRightTopSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -651,15 +652,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 11;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToLeftRearSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToLeftRearSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToLeftRearSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToLeftRearSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToLeftRearSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToLeftRearSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             if (distanceToRightRearSpeaker != null)
@@ -667,15 +668,15 @@ namespace RALLAREX.SoundTools.Model
                 int index = 12;
                 if (tokensChair.Count() > index)
                 {
-                    distanceToRightRearSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index]);
+                    distanceToRightRearSpeaker.DistanceToChair = Convert.ToDouble(tokensChair[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensWall.Count() > index)
                 {
-                    distanceToRightRearSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index]);
+                    distanceToRightRearSpeaker.DistanceToWall = Convert.ToDouble(tokensWall[index], CultureInfo.InvariantCulture);
                 }
                 if (tokensCorner.Count() > index)
                 {
-                    distanceToRightRearSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index]);
+                    distanceToRightRearSpeaker.DistanceToCorner = Convert.ToDouble(tokensCorner[index], CultureInfo.InvariantCulture);
                 }
             }
             return true;
