@@ -277,8 +277,13 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
 
         public int CompareTo(Compensation other)
         {
+            if (object.ReferenceEquals(other, null))
+            {
+                // Any entry sorts after null.
+                return 1;
+            }
             // Each version is rounded to one decimal and compared as a System.Version, so 1.0 and
-            // 1.04 compare equal. A negative Version throws, and other must not be null.
+            // 1.04 compare equal. A negative Version throws.
             Version thisVersion = new Version(this.Version.ToString("0.0", CultureInfo.InvariantCulture));
             Version otherVersion = new Version(other.Version.ToString("0.0", CultureInfo.InvariantCulture));
 

@@ -179,6 +179,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
 
         public int CompareTo(InputSelection other)
         {
+            if (object.ReferenceEquals(other, null))
+            {
+                // Any entry sorts after null.
+                return 1;
+            }
             // Invariant culture keeps '.' as the separator, which System.Version needs. Rounding
             // to one decimal makes 2.04 and 2.0 compare equal.
             System.Version thisMajorVersion = new System.Version(this.Version.ToString("0.0", CultureInfo.InvariantCulture));

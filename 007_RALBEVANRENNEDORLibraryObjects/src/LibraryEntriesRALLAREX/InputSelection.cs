@@ -181,10 +181,14 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         public int CompareTo(InputSelection other)
         {
+            if (object.ReferenceEquals(other, null))
+            {
+                // Any entry sorts after null.
+                return 1;
+            }
             // Each version is rounded to one decimal and compared as a System.Version, so 1.1
             // becomes major 1, minor 1. Entries such as 1.12 and 1.14 both round to "1.1" and
-            // compare equal. A negative Version makes the Version constructor throw, and other
-            // must not be null.
+            // compare equal. A negative Version makes the Version constructor throw.
             Version thisVersion = new Version(this.Version.ToString("0.0", CultureInfo.InvariantCulture));
             Version otherVersion = new Version(other.Version.ToString("0.0", CultureInfo.InvariantCulture));
 

@@ -622,6 +622,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         public int CompareTo(Speaker other)
         {
+            if (object.ReferenceEquals(other, null))
+            {
+                // Any entry sorts after null.
+                return 1;
+            }
             // Only Version is compared, so entries with different IDs or names but the same
             // version compare as equal. System.Version rejects negative parts, so a negative
             // Version throws here.
