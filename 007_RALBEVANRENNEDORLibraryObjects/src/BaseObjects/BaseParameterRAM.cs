@@ -17,7 +17,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
         #region Serialization Methods
         public static bool Serialize(BaseParameterRAM parameterRAM, string fileName)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName)); 
             }

@@ -48,7 +48,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
 
         public static bool Serialize(Compensation compensation, String fileName)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!String.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 
             XmlSerializer serializer = new XmlSerializer(typeof(Compensation));

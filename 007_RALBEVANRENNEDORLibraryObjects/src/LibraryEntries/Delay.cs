@@ -16,7 +16,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         public static bool Serialize(Delay delay, string fileName)
         {
 
-            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(System.IO.Path.GetDirectoryName(fileName)) && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileName)))
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fileName));
 
             XmlSerializer serializer = new XmlSerializer(typeof(Delay));

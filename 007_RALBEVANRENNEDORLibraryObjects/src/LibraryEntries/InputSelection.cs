@@ -28,7 +28,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         public static bool Serialize(InputSelection inputSelection, string fileName)
         {
             // Do we have a directory??
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }

@@ -32,7 +32,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         {
             // Creates the target folder first so the StreamWriter can open a file in a folder that
             // does not yet exist yet.
-            if (!Directory.Exists(Path.GetDirectoryName(fileName))) Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName))) Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             
             XmlSerializer serializer = new XmlSerializer(typeof(LibraryVersionInformation));
             TextWriter textWriter = new StreamWriter(fileName);

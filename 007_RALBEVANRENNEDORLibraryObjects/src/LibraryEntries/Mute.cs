@@ -13,7 +13,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         public static bool Serialize(Mute mute, string fileName)
         {
 
-            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(System.IO.Path.GetDirectoryName(fileName)) && !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(fileName)))
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fileName));
 
             XmlSerializer serializer = new XmlSerializer(typeof(Mute));

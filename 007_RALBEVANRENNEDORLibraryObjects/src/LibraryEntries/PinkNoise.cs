@@ -19,7 +19,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         /// </summary>
         static public bool Serialize(PinkNoise pinkNoise, string fileName)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }

@@ -89,7 +89,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
     /// </summary>
     public static bool Serialize(PowerModule powerModule, string fileName)
     {
-      if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+      if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
       {
         Directory.CreateDirectory(Path.GetDirectoryName(fileName));
       }

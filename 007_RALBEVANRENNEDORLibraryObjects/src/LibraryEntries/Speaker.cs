@@ -187,7 +187,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
     /// </summary>
     public static bool Serialize(Speaker speaker, string fileName)
     {
-      if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+      if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
       {
         Directory.CreateDirectory(Path.GetDirectoryName(fileName));
       }

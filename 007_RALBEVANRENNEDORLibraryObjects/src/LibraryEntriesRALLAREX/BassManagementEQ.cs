@@ -27,7 +27,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         public static bool Serialize(BassManagementEQ bassManagementEQ, string fileName)
         {
             // Do we have a directory??
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }

@@ -46,7 +46,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         {
             // Missing folders are created so the writer can open the file. An existing file is
             // overwritten.
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }

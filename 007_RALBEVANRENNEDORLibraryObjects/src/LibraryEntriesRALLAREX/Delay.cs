@@ -42,7 +42,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         public static bool Serialize(Delay delay, string fileName)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(fileName))) Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName))) Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 
             XmlSerializer serializer = new XmlSerializer(typeof(Delay));
             TextWriter textWriter = new StreamWriter(fileName);

@@ -19,9 +19,8 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         
         public static bool Serialize(EnableSecondPage enableSecondPage, string fileName)
         {
-            // Path.GetDirectoryName returns an empty string for a bare file name, and
-            // Directory.Exists on that returns false, so CreateDirectory then throws.
-            if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+            // A bare file name has no directory part, so no directory is created for it.
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }

@@ -51,7 +51,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         public static bool Serialize(Gain gain, string fileName)
         {
-            if (!Directory.Exists(Path.GetDirectoryName(fileName))) Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+            if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName))) Directory.CreateDirectory(Path.GetDirectoryName(fileName));
 
             XmlSerializer serializer = new XmlSerializer(typeof(Gain));
             TextWriter textWriter = new StreamWriter(fileName);
