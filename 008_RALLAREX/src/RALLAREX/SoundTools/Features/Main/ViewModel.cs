@@ -538,7 +538,7 @@ namespace RALLAREX.SoundTools.Features.Main {
                }
             }
          }
-         else if (App.AmpInstance.HasProConfig && !App.IsPro) {
+         else if (App.AmpInstance != null && App.AmpInstance.HasProConfig && !App.IsPro) {
             result = true;
             // When resetting, the first prompt is skipped and treated as accepted, but the second
             // "Are you sure" confirmation is always shown.
