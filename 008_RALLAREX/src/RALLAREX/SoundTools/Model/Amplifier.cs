@@ -442,7 +442,8 @@ namespace RALLAREX.SoundTools.Model
         public UpdateTaskGroup Restore(string fileName)
         {
             string restoredXML = File.ReadAllText(fileName);
-            ConfigureAmplifier(restoredXML);
+            if (ConfigureAmplifier(restoredXML) != ConfigureErrors.NoError)
+                return new UpdateTaskGroup("Update Amplifier");
             // The file's bridge state is applied after ConfigureAmplifier, which on an 8-channel
             // amp may already have read the unit's state, so the file's values win. The stored
             // text must hold three comma-separated booleans, e.g. "True,False,False". Other text
