@@ -1257,9 +1257,9 @@ namespace RALLAREX.SoundTools.Model
         /// </summary>
         private void InitFromConfigXmlAttr(string[] attrs)
         {
-            // Parsed with the current culture, the same culture GetConfigString writes with.
-            this.m_Gain = new ChannelGain(this.Index, double.Parse(attrs[1]));
-            this.m_Delay = new ChannelDelay(this.Index, double.Parse(attrs[2]));
+            // Parsed with the invariant culture, the same culture GetConfigString writes with.
+            this.m_Gain = new ChannelGain(this.Index, double.Parse(attrs[1], CultureInfo.InvariantCulture));
+            this.m_Delay = new ChannelDelay(this.Index, double.Parse(attrs[2], CultureInfo.InvariantCulture));
 
             // Each lookup throws ArgumentException on an unknown short key, which ends
             // construction.
@@ -1317,8 +1317,8 @@ namespace RALLAREX.SoundTools.Model
             }
 
             output.Append(Index.ToString() + ",");
-            output.Append(Gain.DB.ToString() + ",");
-            output.Append(Delay.MS.ToString() + ",");
+            output.Append(Gain.DB.ToString(CultureInfo.InvariantCulture) + ",");
+            output.Append(Delay.MS.ToString(CultureInfo.InvariantCulture) + ",");
 
             output.Append(Source.ShortKey + ",");
             output.Append(Speaker.ShortKey + ",");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -92,22 +93,22 @@ namespace RALLAREX.SoundTools.Model
         /// </summary>
         public void InitFromConfigXmlAttr(string[] attrs, int offset)
         {
-            CustomEQ1.Boost = Single.Parse(attrs[offset + 0]);
-            CustomEQ1.Frequency = Single.Parse(attrs[offset + 1]);
-            CustomEQ1.Q = Single.Parse(attrs[offset + 2]);
+            CustomEQ1.Boost = Single.Parse(attrs[offset + 0], CultureInfo.InvariantCulture);
+            CustomEQ1.Frequency = Single.Parse(attrs[offset + 1], CultureInfo.InvariantCulture);
+            CustomEQ1.Q = Single.Parse(attrs[offset + 2], CultureInfo.InvariantCulture);
             CustomEQ1.FilterType = (RALLAREX.SoundTools.Features.Advanced.FilterViewModel.FilterType)Int32.Parse(attrs[offset + 3]);
             CustomEQ1.ByPass = Boolean.Parse(attrs[offset + 4]);
 
-            CustomEQ2.Boost = Single.Parse(attrs[offset + 5]);
-            CustomEQ2.Frequency = Single.Parse(attrs[offset + 6]);
-            CustomEQ2.Q = Single.Parse(attrs[offset + 7]);
+            CustomEQ2.Boost = Single.Parse(attrs[offset + 5], CultureInfo.InvariantCulture);
+            CustomEQ2.Frequency = Single.Parse(attrs[offset + 6], CultureInfo.InvariantCulture);
+            CustomEQ2.Q = Single.Parse(attrs[offset + 7], CultureInfo.InvariantCulture);
             CustomEQ2.FilterType = (RALLAREX.SoundTools.Features.Advanced.FilterViewModel.FilterType)Int32.Parse(attrs[offset + 8]);
             CustomEQ2.ByPass = Boolean.Parse(attrs[offset + 9]);
         }
 
         /// <summary>
         /// Writes ShortKey and then ten filter values, each followed by a comma, so the text ends
-        /// with a trailing comma. Numbers are formatted with the current culture, and Single.Parse
+        /// with a trailing comma. Numbers are formatted with the invariant culture, and Single.Parse
         /// reads them back the same way. Booleans are written as "True" or "False", which
         /// Boolean.Parse accepts.
         /// </summary>
@@ -115,14 +116,14 @@ namespace RALLAREX.SoundTools.Model
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(ShortKey + ",");
-            sb.Append(CustomEQ1.Boost + ",");
-            sb.Append(CustomEQ1.Frequency + ",");
-            sb.Append(CustomEQ1.Q + ",");
+            sb.Append(CustomEQ1.Boost.ToString(CultureInfo.InvariantCulture) + ",");
+            sb.Append(CustomEQ1.Frequency.ToString(CultureInfo.InvariantCulture) + ",");
+            sb.Append(CustomEQ1.Q.ToString(CultureInfo.InvariantCulture) + ",");
             sb.Append((int)CustomEQ1.FilterType + ",");
             sb.Append(CustomEQ1.ByPass + ",");
-            sb.Append(CustomEQ2.Boost + ",");
-            sb.Append(CustomEQ2.Frequency + ",");
-            sb.Append(CustomEQ2.Q + ",");
+            sb.Append(CustomEQ2.Boost.ToString(CultureInfo.InvariantCulture) + ",");
+            sb.Append(CustomEQ2.Frequency.ToString(CultureInfo.InvariantCulture) + ",");
+            sb.Append(CustomEQ2.Q.ToString(CultureInfo.InvariantCulture) + ",");
             sb.Append((int)CustomEQ2.FilterType + ",");
             sb.Append(CustomEQ2.ByPass + ",");
             return sb.ToString();
