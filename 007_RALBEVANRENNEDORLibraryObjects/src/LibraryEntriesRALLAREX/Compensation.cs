@@ -213,9 +213,9 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         {
             get
             {
-                // Version is formatted with the current culture here, so the separator may be a
-                // comma. ID 7 with version 1.5 gives "7.1.5".
-                return ID + "." + Version.ToString("0.0");
+                // Version is formatted with the invariant culture, so ID 7 with version 1.5 gives
+                // "7.1.5".
+                return ID + "." + Version.ToString("0.0", CultureInfo.InvariantCulture);
             }
         }
 

@@ -107,12 +107,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         }
 
         /// <summary>
-        /// Uses the current culture: ID 3 with Version 1.1 gives "3.1.1", or "3.1,1" where the
-        /// decimal separator is a comma.
+        /// Uses the invariant culture: ID 3 with Version 1.1 gives "3.1.1".
         /// </summary>
         [XmlIgnore]
         public string ShortKey
-        { get { return ID + "." + Version.ToString("0.0"); } }
+        { get { return ID + "." + Version.ToString("0.0", CultureInfo.InvariantCulture); } }
         [XmlIgnore]
         public string Key
         { get { return Description; } }

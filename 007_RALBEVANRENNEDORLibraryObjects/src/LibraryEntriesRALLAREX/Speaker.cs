@@ -102,9 +102,9 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         {
             get
             {
-                // Version is formatted with the current culture, so the decimal separator follows
-                // that culture.
-                return ID + "." + Version.ToString("0.0");
+                // Version is formatted with the invariant culture, so the decimal separator is
+                // always a dot.
+                return ID + "." + Version.ToString("0.0", CultureInfo.InvariantCulture);
             }
         }
         [XmlIgnore()]
