@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -203,6 +204,18 @@ public class ChannelJobsTests : IDisposable
         var reloaded = new ChannelCompensation(file, 1);
         reloaded.InitFromConfigXmlAttr(custom.GetConfigString().Split(','), 1);
         Assert.Equal(block.Data, reloaded.GetBaseObjectList()[0].Data);
+
+        // A fractional boost and Q come back the same on a machine that writes decimal commas.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            filter.Boost = 1.5f;
+            filter.Q = 0.7f;
+            reloaded.InitFromConfigXmlAttr(custom.GetConfigString().Split(','), 1);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Equal((1.5f, 0.7f, FilterType.PeakEQ), (reloaded.CustomEQ2.Boost, reloaded.CustomEQ2.Q, reloaded.CustomEQ2.FilterType));
     }
 
     // 6. BridgedChannel3's setter: both channels bridged, each takes the bridged power module

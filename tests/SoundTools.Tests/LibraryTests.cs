@@ -177,14 +177,15 @@ public class LibraryTests
     public void FtpUploadFileStoresTheFileOnTheServer()
     {
         Servers("start");
-        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-        File.WriteAllText(file, "library upload");
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".zml");
+        byte[] zipped = { 0x50, 0x4B, 0x03, 0x04, 0x14, 0x00, 0x00, 0x08, 0xC8, 0xFF, 0x00, 0x80 }; // not text
+        File.WriteAllBytes(file, zipped);
 
         using (var response = Library.FtpUploadFile(file))
             Assert.Equal(FtpStatusCode.ClosingData, response.StatusCode);
 
         string stored = Path.Combine("/tmp/soundtools-ftp/public_html/pmamanager", Path.GetFileName(file));
-        Assert.Equal("library upload", File.ReadAllText(stored));
+        Assert.Equal(zipped, File.ReadAllBytes(stored));
         File.Delete(stored);
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -34,6 +35,13 @@ public class SysLoggerTests
         using var listener = Listen();
         SysLogger.Instance.WriteLine("written {0} of {1}", 3, "WL-mark");
         Assert.Matches(Prefix(nameof(WriteLineSendsOneSyslogLineNamingTheCaller)) + "written 3 of WL-mark$", Receive(listener, "WL-mark"));
+
+        // The timestamp's month stays English, as syslog reads it, on a machine in another language.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+        try { SysLogger.Instance.WriteLine("FR-mark"); }
+        finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Matches("^(Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec) ", Receive(listener, "FR-mark"));
     }
 
     [Fact]
