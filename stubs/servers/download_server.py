@@ -1,12 +1,12 @@
 #!/usr/bin/env python3
 """Stands in for the speaker-library download server http://downloads.example/ToolsLibraries/
-(Library.Init / Library.UpdateLibrary in 007). At start it copies 008_RALLAREX/Libraries/LibraryVersion.pml
+(Library.Init / Library.UpdateLibrary in RALBEVAN.RENNEDOR.Library_Objects). At start it copies PRO.SoundTools/Libraries/LibraryVersion.pml
 and zips the whole library tree into the file that version file names (ZipFileName), then serves both
 on 127.0.0.1:80 with Python's http.server."""
 import functools, http.server, os, sys, xml.etree.ElementTree as ET, zipfile
 
 repo = os.path.abspath(os.path.join(os.path.dirname(__file__), "..", ".."))
-library = os.path.join(repo, "008_RALLAREX", "Libraries")
+library = os.path.join(repo, "PRO.SoundTools", "Libraries")
 root = sys.argv[1] if len(sys.argv) > 1 else "/tmp/soundtools-downloads"
 served = os.path.join(root, "ToolsLibraries")
 os.makedirs(served, exist_ok=True)

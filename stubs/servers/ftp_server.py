@@ -1,5 +1,5 @@
 #!/usr/bin/python3
-"""Stands in for the FTP server ftp://ftp.example/ that Library.FtpUploadFile (007) uploads to.
+"""Stands in for the FTP server ftp://ftp.example/ that Library.FtpUploadFile (RALBEVAN.RENNEDOR.Library_Objects) uploads to.
 pyftpdlib (Debian's python3-pyftpdlib) on 127.0.0.1:21, one user with the user name and password the
 code names; uploads land under /tmp/soundtools-ftp (e.g. public_html/pmamanager/<file>)."""
 import os, sys

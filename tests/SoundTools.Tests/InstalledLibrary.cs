@@ -7,7 +7,7 @@ using RALBEVAN.RENNEDOR.Library_Objects;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Puts the shipped speaker library (008_RALLAREX/Libraries) exactly where Library.RootPath() points.
+/// Puts the shipped speaker library (PRO.SoundTools/Libraries) exactly where Library.RootPath() points.
 /// On Linux the code's backslashes are part of the names: a file the code opens by name, such as
 /// RootPath()\Gain\Flat.pml, is one file beside RootPath(), while a folder the code lists, such as
 /// RootPath()\PowerModule, is a directory; so a file in a sub-folder is put there in both forms.
@@ -16,7 +16,7 @@ using RALBEVAN.RENNEDOR.Library_Objects;
 /// </summary>
 public static class InstalledLibrary
 {
-    public static readonly string Shipped = Path.Combine(RepoRoot(), "008_RALLAREX", "Libraries");
+    public static readonly string Shipped = Path.Combine(RepoRoot(), "PRO.SoundTools", "Libraries");
     static readonly object gate = new object();
     static bool installed;
 

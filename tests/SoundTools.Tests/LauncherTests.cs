@@ -28,7 +28,7 @@ public class LauncherTests
     static string CopyOfSetupLauncher(bool withInstaller)
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
-        foreach (var f in Directory.GetFiles(Output("002_LaunchFtdiDriverSetup")))
+        foreach (var f in Directory.GetFiles(Output("LaunchFtdiDriverSetup")))
             File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
         if (withInstaller)
             File.Copy(Path.Combine(Stubs, "CDM21224_Setup.exe"), Path.Combine(dir, "CDM21224_Setup.exe"));
@@ -57,7 +57,7 @@ public class LauncherTests
     public void LaunchFTDIdriversHandsItsWebPageToTheOpener()
     {
         var log = Path.GetTempFileName();
-        Assert.Equal(0, Run(Path.Combine(Output("005_LaunchFTDIdrivers"), "LaunchFTDIdrivers.dll"), log).Item1);
+        Assert.Equal(0, Run(Path.Combine(Output("LaunchFTDIdrivers"), "LaunchFTDIdrivers.dll"), log).Item1);
         Assert.Equal("http://www.microsoft.com", File.ReadAllText(log).Trim());
         File.Delete(log);
     }
