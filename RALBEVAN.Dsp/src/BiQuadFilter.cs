@@ -57,20 +57,18 @@ namespace RALBEVAN.Dsp
 			//https://www.eetimes.com/document.asp?doc_id=1275462 <-----非常重要
 			//https://math.stackexchange.com/questions/2493652/how-to-compute-the-phase-response-of-an-iir-biquad-filter
 			// scipy.signal.sosfreqz <-----
-            float[] input = inBuffer;
-            float[] output = outBuffer;
             double freq_in;
 			for (int i = 0; i < inBuffer.Length; ++i)
 			{
 				// Example: 1000 Hz at 48000 Hz gives w = 2*pi/48, about 0.1309 rad.
-				freq_in = 2f * (double)Math.PI * input[i] / SampleRate;
+				freq_in = 2f * Math.PI * inBuffer[i] / SampleRate;
                 // ddd = 4*sin^2(w/2) = 2*(1 - cos w). It is 0 at DC, so the result there is
                 // 20*log10(|b0+b1+b2| / |1-a1-a2|). At f = SampleRate/4, w = pi/2 and ddd = 2.
                 double ddd = 4 * Math.Pow(Math.Sin(freq_in / 2), 2);
                 // Output is 10*log10(|N|^2) - 10*log10(|D|^2) in dB, rounded to 4 places. The
                 // denominator uses 1 - a1 - a2 because a1 and a2 are stored with their signs
                 // flipped.
-                output[i] = (float)Math.Round(10 * Math.Log10(Math.Pow(b0 + b1 + b2,2) + ((b0 * b2 * ddd) - ((b1 * (b0 + b2)) + 4*b0*b2)) * ddd) - 10 * Math.Log10(Math.Pow(1 -a1 - a2, 2) + ((1 * -a2* ddd) - ((-a1 * (1 - a2)) + 4*-a2)) * ddd), 4);
+                outBuffer[i] = (float)Math.Round(10 * Math.Log10(Math.Pow(b0 + b1 + b2,2) + ((b0 * b2 * ddd) - ((b1 * (b0 + b2)) + 4*b0*b2)) * ddd) - 10 * Math.Log10(Math.Pow(1 -a1 - a2, 2) + ((1 * -a2* ddd) - ((-a1 * (1 - a2)) + 4*-a2)) * ddd), 4);
             }
 
 		}
@@ -84,15 +82,15 @@ namespace RALBEVAN.Dsp
 		/// </summary>
 		public static BiQuadFilter FromCoefficients(float sampleRate, double b0, double b1, double b2, double a0, double a1, double a2)
 		{
-			BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
-			vis.a0 = a0;
-			vis.a1 = a1;
-			vis.a2 = a2;
-			vis.b0 = b0;
-			vis.b1 = b1;
-			vis.b2 = b2;
-			return vis;
+			BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
+			filter.a0 = a0;
+			filter.a1 = a1;
+			filter.a2 = a2;
+			filter.b0 = b0;
+			filter.b1 = b1;
+			filter.b2 = b2;
+			return filter;
 		}
 
 		/// <summary>
@@ -107,16 +105,16 @@ namespace RALBEVAN.Dsp
 			double dbGain = 0;
 			BiQuadFilter transBiQuad = null;
 
-			if (IsPeaking(fromBiQuad, (double)fromSamplingRate, out fq, out dbGain, out q))
-				transBiQuad = PeakingEQ(ToSamplingRate, (float)fq, (float)dbGain, (float)q);
+			if (IsPeaking(fromBiQuad, (double)fromSamplingRate, out fq, out q, out dbGain))
+				transBiQuad = PeakingEQ(ToSamplingRate, (float)fq, (float)q, (float)dbGain);
 			else if (IsButterworthHighPassFilter(fromBiQuad, (double)fromSamplingRate, out fq, out dbGain))
 				transBiQuad = ButterworthHighPassFilter(ToSamplingRate, (float)fq, (float)dbGain);
 			else if (IsButterworthLowPassFilter(fromBiQuad, (double)fromSamplingRate, out fq, out dbGain))
 				transBiQuad = ButterworthLowPassFilter(ToSamplingRate, (float)fq, (float)dbGain);
-			else if (IsHighPassFilter(fromBiQuad, (double)fromSamplingRate, out fq, out dbGain))
-				transBiQuad = HighPassFilter(ToSamplingRate, (float)fq, (float)dbGain);
-			else if (IsLowPassFilter(fromBiQuad, (double)fromSamplingRate, out fq, out dbGain))
-				transBiQuad = LowPassFilter(ToSamplingRate, (float)fq, (float)dbGain);
+			else if (IsHighPassFilter(fromBiQuad, (double)fromSamplingRate, out fq, out q))
+				transBiQuad = HighPassFilter(ToSamplingRate, (float)fq, (float)q);
+			else if (IsLowPassFilter(fromBiQuad, (double)fromSamplingRate, out fq, out q))
+				transBiQuad = LowPassFilter(ToSamplingRate, (float)fq, (float)q);
 			else if (IsHighShelfFilter(fromBiQuad, (double)fromSamplingRate, out fq, out q, out dbGain))
 				transBiQuad = HighShelfFilter(ToSamplingRate, (float)fq, (float)dbGain,(float)q);
 			else if (IsLowShelfFilter(fromBiQuad, (double)fromSamplingRate, out fq, out q, out dbGain))
@@ -131,8 +129,8 @@ namespace RALBEVAN.Dsp
 
 		public static BiQuadFilter ButterworthLowPassFilter(float sampleRate, float cutoffFrequency,float dbGain)
 		{
-            BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+            BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//alpha = sin(w0)/(2*Q)                                       (case: Q = sqrt(2)/2)
 			//    b0 =  (1 - cos(w0))*(A/2)
 			//    b1 =   (1 - cos(w0))*A
@@ -140,31 +138,31 @@ namespace RALBEVAN.Dsp
 			//    a0 =  1 + alpha / A 
 			//    a1 =   -2*cos(w0)
 			//    a2 = 1 - alpha/A
-			vis.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;  // w = [2*pi*f/Fs] and foreprint let center is 1000. 
-			vis.cosw0 = Math.Cos(vis.w0);
+			filter.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;  // w = [2*pi*f/Fs] and foreprint let center is 1000. 
+			filter.cosw0 = Math.Cos(filter.w0);
 			// 2*(1/sqrt(2)) fixes Q at 1/sqrt(2), so alpha = sin(w0)/sqrt(2).
-			vis.alpha = Math.Sin(vis.w0) / (2 * ((1 / Math.Sqrt(2))));
+			filter.alpha = Math.Sin(filter.w0) / (2 * ((1 / Math.Sqrt(2))));
 
 
 			// Here dbGain scales amplitude directly (A = 10^(dB/20)). For example, 6 dB gives A of
 			// about 1.995.
-			vis.A = Math.Pow(10, dbGain / 20); //gain(db)= 20log10(A1/a2)
+			filter.A = Math.Pow(10, dbGain / 20); //gain(db)= 20log10(A1/a2)
 
-			vis.a0 = 1 + vis.alpha / vis.A;
-			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
-			vis.a2 = -(1 - vis.alpha / vis.A) / vis.a0;
-			vis.b0 = (1 - vis.cosw0) * vis.A / 2 / vis.a0;
-			vis.b1 = (1 - vis.cosw0) * vis.A / vis.a0;
-			vis.b2 = (1 - vis.cosw0) * vis.A / 2 / vis.a0;
-			return vis;
+			filter.a0 = 1 + filter.alpha / filter.A;
+			filter.a1 = -(-2 * filter.cosw0) / filter.a0;
+			filter.a2 = -(1 - filter.alpha / filter.A) / filter.a0;
+			filter.b0 = (1 - filter.cosw0) * filter.A / 2 / filter.a0;
+			filter.b1 = (1 - filter.cosw0) * filter.A / filter.a0;
+			filter.b2 = (1 - filter.cosw0) * filter.A / 2 / filter.a0;
+			return filter;
 		}
 
 		//ButterworthHigh Pass
 		//http://www.musicdsp.org/files/Audio-EQ-Cookbook.txt
 		public static BiQuadFilter ButterworthHighPassFilter(float sampleRate, float cutoffFrequency, float dbGain)
 		{
-            BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+            BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//alpha = sin(w0)/(2*Q)                                       (case: Q = sqrt(2)/2)
 			//    b0 =  (1 + cos(w0))/2
 			//    b1 =  -(1 + cos(w0))
@@ -172,28 +170,28 @@ namespace RALBEVAN.Dsp
 			//    a0 =   1 + alpha
 			//    a1 =  -2*cos(w0)
 			//    a2 =   1 - alpha
-			vis.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;  // w = [2*pi*f/Fs] and f is 20 hz
-			vis.cosw0 = Math.Cos(vis.w0);
-			vis.alpha = Math.Sin(vis.w0) / (2 * ((1 / Math.Sqrt(2))));
+			filter.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;  // w = [2*pi*f/Fs] and f is 20 hz
+			filter.cosw0 = Math.Cos(filter.w0);
+			filter.alpha = Math.Sin(filter.w0) / (2 * ((1 / Math.Sqrt(2))));
 
 
-			vis.A = Math.Pow(10, dbGain / 20); //gain(db)= 20log10(A1/a2)
+			filter.A = Math.Pow(10, dbGain / 20); //gain(db)= 20log10(A1/a2)
 
-			vis.a0 = 1 + vis.alpha;
-			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
-			vis.a2 = -(1 - vis.alpha) / vis.a0;
-			vis.b0 = (1 + vis.cosw0) * vis.A / 2 / vis.a0;
-			vis.b1 = -((1 + vis.cosw0) * vis.A) / vis.a0;
-			vis.b2 = (1 + vis.cosw0) * vis.A / 2 / vis.a0;
-			return vis;
+			filter.a0 = 1 + filter.alpha;
+			filter.a1 = -(-2 * filter.cosw0) / filter.a0;
+			filter.a2 = -(1 - filter.alpha) / filter.a0;
+			filter.b0 = (1 + filter.cosw0) * filter.A / 2 / filter.a0;
+			filter.b1 = -((1 + filter.cosw0) * filter.A) / filter.a0;
+			filter.b2 = (1 + filter.cosw0) * filter.A / 2 / filter.a0;
+			return filter;
 		}
 
 
 		//http://www.musicdsp.org/files/Audio-EQ-Cookbook.txt
 		public static BiQuadFilter PeakingEQ(float sampleRate, float centreFrequency,  float q, float dbGain)
 		{
-            BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+            BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//	alpha = sin(w0)/(2*Q)
 			//  b0 =   1 + alpha*A
 			//  b1 =  -2*cos(w0)
@@ -204,34 +202,34 @@ namespace RALBEVAN.Dsp
 
 
 			//w0在1 的時候接近0 , w0--> pi sin = 0 , cos = -1
-			vis.w0 = 2 * Math.PI * centreFrequency / sampleRate; 
-			vis.cosw0 = Math.Cos(vis.w0);
-			vis.sinw0 = Math.Sin(vis.w0);
-			vis.alpha = vis.sinw0 / (2f * q);
+			filter.w0 = 2 * Math.PI * centreFrequency / sampleRate; 
+			filter.cosw0 = Math.Cos(filter.w0);
+			filter.sinw0 = Math.Sin(filter.w0);
+			filter.alpha = filter.sinw0 / (2f * q);
 
 
 			// Peaking and shelving use 10^(dB/40), the square root of the amplitude gain. For
 			// example, 6 dB gives A of about 1.413.
-			vis.A = Math.Pow(10, dbGain / 40);
+			filter.A = Math.Pow(10, dbGain / 40);
 
 			// a0 is kept unnormalised as the divisor, and every other coefficient is divided by
 			// it.
-			vis.a0 = 1 + vis.alpha / vis.A;
+			filter.a0 = 1 + filter.alpha / filter.A;
 			// Negating a1 and a2 stores the feedback terms in the sign Transform expects.
-			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
-			vis.a2 = -(1 - vis.alpha / vis.A) / vis.a0;
-			vis.b0 = (1 + vis.alpha * vis.A) / vis.a0;
-			vis.b1 = -2 * vis.cosw0 / vis.a0;
-			vis.b2 = (1 - vis.alpha * vis.A) / vis.a0;
-			return vis;
+			filter.a1 = -(-2 * filter.cosw0) / filter.a0;
+			filter.a2 = -(1 - filter.alpha / filter.A) / filter.a0;
+			filter.b0 = (1 + filter.alpha * filter.A) / filter.a0;
+			filter.b1 = -2 * filter.cosw0 / filter.a0;
+			filter.b2 = (1 - filter.alpha * filter.A) / filter.a0;
+			return filter;
 		}
 
 
 		//http://www.musicdsp.org/files/Audio-EQ-Cookbook.txt
 		public static BiQuadFilter HighPassFilter(float sampleRate, float cutoffFrequency, float q)
 		{
-            BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+            BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//alpha = sin(w0)/(2*Q)
 			//    b0 =  (1 + cos(w0))/2
 			//    b1 =  -(1 + cos(w0))
@@ -239,27 +237,27 @@ namespace RALBEVAN.Dsp
 			//    a0 =   1 + alpha
 			//    a1 =  -2*cos(w0)
 			//    a2 =   1 - alpha
-			vis.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
-			vis.cosw0 = Math.Cos(vis.w0);
-			vis.alpha = Math.Sin(vis.w0) / (2f * q);
+			filter.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
+			filter.cosw0 = Math.Cos(filter.w0);
+			filter.alpha = Math.Sin(filter.w0) / (2f * q);
 
 
 			// Plain high pass has no gain term, so a0 is 1 + alpha.
-			vis.a0 = 1 + vis.alpha;
-			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
-			vis.a2 = -(1 - vis.alpha) / vis.a0;
-			vis.b0 = (1 + vis.cosw0) / 2 / vis.a0;
-			vis.b1 = -(1 + vis.cosw0) / vis.a0;
-			vis.b2 = (1 + vis.cosw0) / 2 / vis.a0;
+			filter.a0 = 1 + filter.alpha;
+			filter.a1 = -(-2 * filter.cosw0) / filter.a0;
+			filter.a2 = -(1 - filter.alpha) / filter.a0;
+			filter.b0 = (1 + filter.cosw0) / 2 / filter.a0;
+			filter.b1 = -(1 + filter.cosw0) / filter.a0;
+			filter.b2 = (1 + filter.cosw0) / 2 / filter.a0;
 
-			return vis;
+			return filter;
 		}
 
 		//http://www.musicdsp.org/files/Audio-EQ-Cookbook.txt
 		public static BiQuadFilter LowPassFilter(float sampleRate, float cutoffFrequency, float q)
 		{
-            BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+            BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//alpha = sin(w0)/(2*Q)
 			//    b0 =  (1 - cos(w0))/2
 			//    b1 =   1 - cos(w0)
@@ -267,19 +265,19 @@ namespace RALBEVAN.Dsp
 			//    a0 =   1 + alpha
 			//    a1 =  -2*cos(w0)
 			//    a2 =   1 - alpha
-			vis.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
-			vis.cosw0 = Math.Cos(vis.w0);
-			vis.alpha = Math.Sin(vis.w0) / (2f * q);
+			filter.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
+			filter.cosw0 = Math.Cos(filter.w0);
+			filter.alpha = Math.Sin(filter.w0) / (2f * q);
 
 			// Plain low pass has no gain term, so a0 is 1 + alpha.
-			vis.a0 = 1 + vis.alpha;
-			vis.a1 = -(-2 * vis.cosw0) / vis.a0;
-			vis.a2 = -(1 - vis.alpha) / vis.a0;
-			vis.b0 = (1 - vis.cosw0) / 2 / vis.a0;
-			vis.b1 = (1 - vis.cosw0) / vis.a0;
-			vis.b2 = (1 - vis.cosw0) / 2 / vis.a0;
+			filter.a0 = 1 + filter.alpha;
+			filter.a1 = -(-2 * filter.cosw0) / filter.a0;
+			filter.a2 = -(1 - filter.alpha) / filter.a0;
+			filter.b0 = (1 - filter.cosw0) / 2 / filter.a0;
+			filter.b1 = (1 - filter.cosw0) / filter.a0;
+			filter.b2 = (1 - filter.cosw0) / 2 / filter.a0;
 
-			return vis;
+			return filter;
 		}
 
 		//http://www.musicdsp.org/files/Audio-EQ-Cookbook.txt 無法保證QFactor 正常
@@ -289,8 +287,8 @@ namespace RALBEVAN.Dsp
 			// coefficients and the first one tried, Q_MIN, is reported.
 			q = 0.707f; //不然轉換會有問題 配合原文為true
 
-			BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+			BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//    A     = 10^(dbGain/40)     
 			//    alpha = sin(w0)/2 * sqrt(1/Q)   //這
 			//    a0 =    (A+1) - (A-1)*cos(w0) + 2*sqrt(A)*alpha
@@ -300,21 +298,21 @@ namespace RALBEVAN.Dsp
 			//    b1 = -2*A*((A-1) + (A+1)*cos(w0)                  )
 			//    b2 =    A*((A+1) + (A-1)*cos(w0) - 2*sqrt(A)*alpha)
 
-			vis.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
-			vis.cosw0 = Math.Cos(vis.w0);
-			vis.alpha = Math.Sin(vis.w0) / (2f * q);
-			vis.A = Math.Pow(10, dbGain / 40);
+			filter.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
+			filter.cosw0 = Math.Cos(filter.w0);
+			filter.alpha = Math.Sin(filter.w0) / (2f * q);
+			filter.A = Math.Pow(10, dbGain / 40);
 
 			// The sqrt(A)*alpha term sets the slope around the corner. With A = 1 (0 dB), the
 			// numerator equals the denominator and the response is flat.
-			vis.a0 = (vis.A + 1) - (vis.A - 1) * vis.cosw0 + 2 * Math.Sqrt(vis.A) * vis.alpha;
-			vis.a1 = -(2 * ((vis.A - 1) - (vis.A + 1) * vis.cosw0)) / vis.a0;
-			vis.a2 = -((vis.A + 1) - (vis.A - 1) * vis.cosw0 - 2 * Math.Sqrt(vis.A) * vis.alpha) / vis.a0;
-			vis.b0 = vis.A * ((vis.A + 1) + (vis.A - 1) * vis.cosw0 + 2 * Math.Sqrt(vis.A) * vis.alpha) / vis.a0;
-			vis.b1 = -2 * vis.A * ((vis.A - 1) + (vis.A + 1) * vis.cosw0) / vis.a0;
-			vis.b2 = vis.A * ((vis.A + 1) + (vis.A - 1) * vis.cosw0 - 2 * Math.Sqrt(vis.A) * vis.alpha) / vis.a0;
+			filter.a0 = (filter.A + 1) - (filter.A - 1) * filter.cosw0 + 2 * Math.Sqrt(filter.A) * filter.alpha;
+			filter.a1 = -(2 * ((filter.A - 1) - (filter.A + 1) * filter.cosw0)) / filter.a0;
+			filter.a2 = -((filter.A + 1) - (filter.A - 1) * filter.cosw0 - 2 * Math.Sqrt(filter.A) * filter.alpha) / filter.a0;
+			filter.b0 = filter.A * ((filter.A + 1) + (filter.A - 1) * filter.cosw0 + 2 * Math.Sqrt(filter.A) * filter.alpha) / filter.a0;
+			filter.b1 = -2 * filter.A * ((filter.A - 1) + (filter.A + 1) * filter.cosw0) / filter.a0;
+			filter.b2 = filter.A * ((filter.A + 1) + (filter.A - 1) * filter.cosw0 - 2 * Math.Sqrt(filter.A) * filter.alpha) / filter.a0;
 
-			return vis;
+			return filter;
 
 		}
 
@@ -327,8 +325,8 @@ namespace RALBEVAN.Dsp
 			q = 0.707f; //不然轉換會有問題 配合原文為true
 
 
-			BiQuadFilter vis = new BiQuadFilter();
-			vis.SampleRate = sampleRate;
+			BiQuadFilter filter = new BiQuadFilter();
+			filter.SampleRate = sampleRate;
 			//    A     = 10^(dbGain/40)     
 			//    alpha = sin(w0)/2 * sqrt(1/Q)   //這在剛剛已
 			//    a0 =         (A+1) + (A-1)*cos(w0) + 2*sqrt(A)*alpha
@@ -339,20 +337,20 @@ namespace RALBEVAN.Dsp
 			//    b2 =    A*( (A+1) - (A-1)*cos(w0) - 2*sqrt(A)*alpha )
 
 
-			vis.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
-			vis.cosw0 = Math.Cos(vis.w0);
-			vis.alpha = Math.Sin(vis.w0) / (2f * q);
-			vis.A = Math.Pow(10, dbGain / 40);
+			filter.w0 = 2 * Math.PI * cutoffFrequency / sampleRate;
+			filter.cosw0 = Math.Cos(filter.w0);
+			filter.alpha = Math.Sin(filter.w0) / (2f * q);
+			filter.A = Math.Pow(10, dbGain / 40);
 
 			// With A = 1 (0 dB), b equals a term for term and the stage passes signal unchanged.
-			vis.a0 = (vis.A + 1) + (vis.A - 1) * vis.cosw0 + 2 * Math.Sqrt(vis.A) * vis.alpha;
-			vis.a1 = -(-2 * ((vis.A - 1) + (vis.A + 1) * vis.cosw0)) / vis.a0;
-			vis.a2 = -((vis.A + 1) + (vis.A - 1) * vis.cosw0 - 2 * Math.Sqrt(vis.A) * vis.alpha) / vis.a0;
-			vis.b0 = vis.A * ((vis.A + 1) - (vis.A - 1) * vis.cosw0 + 2 * Math.Sqrt(vis.A) * vis.alpha) / vis.a0;
-			vis.b1 = 2 * vis.A * ((vis.A - 1) - (vis.A + 1) * vis.cosw0) / vis.a0;
-			vis.b2 = vis.A * ((vis.A + 1) - (vis.A - 1) * vis.cosw0 - 2 * Math.Sqrt(vis.A) * vis.alpha) / vis.a0;
+			filter.a0 = (filter.A + 1) + (filter.A - 1) * filter.cosw0 + 2 * Math.Sqrt(filter.A) * filter.alpha;
+			filter.a1 = -(-2 * ((filter.A - 1) + (filter.A + 1) * filter.cosw0)) / filter.a0;
+			filter.a2 = -((filter.A + 1) + (filter.A - 1) * filter.cosw0 - 2 * Math.Sqrt(filter.A) * filter.alpha) / filter.a0;
+			filter.b0 = filter.A * ((filter.A + 1) - (filter.A - 1) * filter.cosw0 + 2 * Math.Sqrt(filter.A) * filter.alpha) / filter.a0;
+			filter.b1 = 2 * filter.A * ((filter.A - 1) - (filter.A + 1) * filter.cosw0) / filter.a0;
+			filter.b2 = filter.A * ((filter.A + 1) - (filter.A - 1) * filter.cosw0 - 2 * Math.Sqrt(filter.A) * filter.alpha) / filter.a0;
 
-			return vis;
+			return filter;
 		}
 
 
@@ -370,7 +368,7 @@ namespace RALBEVAN.Dsp
 		}
 
 
-		private static bool IsPeaking(BiQuadFilter predicate, double sampleFreq, out double freq, out double q, out double gain)
+		private static bool IsPeaking(BiQuadFilter target, double sampleFreq, out double freq, out double q, out double gain)
 		{
 			bool result = false;
 			freq = 0;
@@ -388,7 +386,7 @@ namespace RALBEVAN.Dsp
 					for (gain = GAIN_MIN; gain <= GAIN_MAX; gain += GAIN_INC)
 					{
 						BiQuadFilter proposed = PeakingEQ((float)sampleFreq, (float)freq, (float)q, (float)gain);
-						if (Compare(predicate, proposed))
+						if (Compare(target, proposed))
 						{
 							// These are rounded to 7 places only after a match. They hold the last
 							// values tried, or the loop end values, when nothing matches.
@@ -406,7 +404,7 @@ namespace RALBEVAN.Dsp
 			return result;
 		}
 
-		private static bool IsButterworthLowPassFilter(BiQuadFilter predicate, double sampleFreq, out double freq, out double gain)
+		private static bool IsButterworthLowPassFilter(BiQuadFilter target, double sampleFreq, out double freq, out double gain)
 		{
 			bool result = false;
 			freq = 0;
@@ -418,7 +416,7 @@ namespace RALBEVAN.Dsp
 				for (gain = GAIN_MIN; gain <= GAIN_MAX; gain += GAIN_INC)
 				{
 					BiQuadFilter proposed = ButterworthLowPassFilter((float)sampleFreq, (float)freq, (float)gain);
-					if (Compare(predicate, proposed))
+					if (Compare(target, proposed))
 					{
 						freq = Math.Round(freq, 7);
 						gain = Math.Round(gain, 7);
@@ -433,7 +431,7 @@ namespace RALBEVAN.Dsp
 			else { return false; }
 		}
 
-		private static bool IsButterworthHighPassFilter(BiQuadFilter predicate, double sampleFreq, out double freq, out double gain)
+		private static bool IsButterworthHighPassFilter(BiQuadFilter target, double sampleFreq, out double freq, out double gain)
 		{
 			bool result = false;
 			freq = 0;
@@ -443,7 +441,7 @@ namespace RALBEVAN.Dsp
 				for (gain = GAIN_MIN; gain <= GAIN_MAX; gain += GAIN_INC)
 				{
 					BiQuadFilter proposed = ButterworthHighPassFilter((float)sampleFreq, (float)freq, (float)gain);
-					if (Compare(predicate, proposed))
+					if (Compare(target, proposed))
 					{
 						freq = Math.Round(freq, 7);
 						gain = Math.Round(gain, 7);
@@ -458,7 +456,7 @@ namespace RALBEVAN.Dsp
 			else { return false; }
 		}
 
-		private static bool IsHighPassFilter(BiQuadFilter predicate, double sampleFreq, out double freq, out double q)
+		private static bool IsHighPassFilter(BiQuadFilter target, double sampleFreq, out double freq, out double q)
 		{
 			bool result = false;
 			freq = 0;
@@ -469,7 +467,7 @@ namespace RALBEVAN.Dsp
 				for (q = Q_MIN; q <= Q_MAX; q += Q_INC)
 				{
 					BiQuadFilter proposed = HighPassFilter((float)sampleFreq, (float)freq, (float)q);
-					if (Compare(predicate, proposed))
+					if (Compare(target, proposed))
 					{
 						freq = Math.Round(freq, 7);
 						q = Math.Round(q, 7);
@@ -488,7 +486,7 @@ namespace RALBEVAN.Dsp
 		/// <summary>
 		/// Searches in the same order as IsHighPassFilter, building LowPassFilter candidates.
 		/// </summary>
-		private static bool IsLowPassFilter(BiQuadFilter predicate, double sampleFreq, out double freq, out double q)
+		private static bool IsLowPassFilter(BiQuadFilter target, double sampleFreq, out double freq, out double q)
 		{
 			bool result = false;
 			freq = 0;
@@ -498,7 +496,7 @@ namespace RALBEVAN.Dsp
 				for (q = Q_MIN; q <= Q_MAX; q += Q_INC)
 				{
 					BiQuadFilter proposed = LowPassFilter((float)sampleFreq, (float)freq, (float)q);
-					if (Compare(predicate, proposed))
+					if (Compare(target, proposed))
 					{
 						freq = Math.Round(freq, 7);
 						q = Math.Round(q, 7);
@@ -513,7 +511,7 @@ namespace RALBEVAN.Dsp
 			else { return false; }
 		}
 
-		private static bool IsHighShelfFilter(BiQuadFilter predicate, double sampleFreq, out double freq, out double q, out double gain)
+		private static bool IsHighShelfFilter(BiQuadFilter target, double sampleFreq, out double freq, out double q, out double gain)
 		{
 			bool result = false;
 			freq = 0;
@@ -528,7 +526,7 @@ namespace RALBEVAN.Dsp
 					for (gain = GAIN_MIN; gain <= GAIN_MAX; gain += GAIN_INC)
 					{
 						BiQuadFilter proposed = HighShelfFilter((float)sampleFreq, (float)freq, (float)gain, (float)q);
-						if (Compare(predicate, proposed))
+						if (Compare(target, proposed))
 						{
 							freq = Math.Round(freq, 7);
 							gain = Math.Round(gain, 7);
@@ -546,7 +544,7 @@ namespace RALBEVAN.Dsp
 			else { return false; }
 		}
 
-		private static bool IsLowShelfFilter(BiQuadFilter predicate, double sampleFreq, out double freq, out double q, out double gain)
+		private static bool IsLowShelfFilter(BiQuadFilter target, double sampleFreq, out double freq, out double q, out double gain)
 		{
 			bool result = false;
 			freq = 0;
@@ -559,7 +557,7 @@ namespace RALBEVAN.Dsp
 					for (gain = GAIN_MIN; gain <= GAIN_MAX; gain += GAIN_INC)
 					{
 						BiQuadFilter proposed = LowShelfFilter((float)sampleFreq, (float)freq, (float)gain, (float)q);
-						if (Compare(predicate, proposed))
+						if (Compare(target, proposed))
 						{
 							freq = Math.Round(freq, 7);
 							gain = Math.Round(gain, 7);
