@@ -126,11 +126,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
 
         private static void UnzipFile(string zipFilePath, string folder)
         {
-            using (ZipInputStream digest = new ZipInputStream(File.OpenRead(zipFilePath)))
+            using (ZipInputStream zipStream = new ZipInputStream(File.OpenRead(zipFilePath)))
             {
                 string s = folder + @"\";
                 ZipEntry theEntry;
-                while ((theEntry = digest.GetNextEntry()) != null)
+                while ((theEntry = zipStream.GetNextEntry()) != null)
                 {
                     if (!Path.GetFullPath(s + theEntry.Name).StartsWith(Path.GetFullPath(s), StringComparison.OrdinalIgnoreCase))
                         continue;
@@ -150,7 +150,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
                         byte[] data = new byte[2048];
                         while ((true))
                         {
-                            size = digest.Read(data, 0, data.Length);
+                            size = zipStream.Read(data, 0, data.Length);
                             if (size > 0)
                             {
                                 streamWriter.Write(data, 0, size);
@@ -163,7 +163,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
                         streamWriter.Close();
                     }
                 }
-                digest.Close();
+                zipStream.Close();
             }
         }
 

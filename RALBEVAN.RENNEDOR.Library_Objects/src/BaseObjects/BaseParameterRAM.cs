@@ -21,9 +21,9 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName)); 
             }
-            XmlSerializer xmlCompensation = new XmlSerializer(typeof(BaseParameterRAM));
+            XmlSerializer serializer = new XmlSerializer(typeof(BaseParameterRAM));
             TextWriter writer = new StreamWriter(fileName);
-            xmlCompensation.Serialize(writer, parameterRAM);
+            serializer.Serialize(writer, parameterRAM);
             writer.Close();
             return true;
         }

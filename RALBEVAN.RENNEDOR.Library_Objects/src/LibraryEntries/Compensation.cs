@@ -309,23 +309,23 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
             if (obj == null)
                 return 1;
 
-            Compensation pca = obj as Compensation;
-            if (pca == null)
+            Compensation other = obj as Compensation;
+            if (other == null)
                 throw new ArgumentException("A Compensation object is required for comparison.", "obj");
             
-            return CompareTo(pca);
+            return CompareTo(other);
         }
 
         // Determines whether two Compensations have the same version. 
         // Overrides Object.Equals(Object).
         public override bool Equals(object obj)
         {
-            Compensation pca = obj as Compensation;
-            if (object.ReferenceEquals(pca, null))
+            Compensation other = obj as Compensation;
+            if (object.ReferenceEquals(other, null))
                 return false;
 
             // Equality is by version only; Name and ID are ignored.
-            return CompareTo(pca) == 0;
+            return CompareTo(other) == 0;
         }
 
         // Returns a hash code for the Compensation.

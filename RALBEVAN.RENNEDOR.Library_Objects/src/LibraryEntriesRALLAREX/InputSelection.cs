@@ -213,23 +213,23 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             if (obj == null)
                 return 1;
 
-            InputSelection pca = obj as InputSelection;
-            if (pca == null)
+            InputSelection other = obj as InputSelection;
+            if (other == null)
                 throw new ArgumentException("A InputSelection object is required for comparison.", "obj");
 
-            return CompareTo(pca);
+            return CompareTo(other);
         }
 
         // Determines whether two InputSelections have the same version. 
         // Overrides Object.Equals(Object).
         public override bool Equals(object obj)
         {
-            InputSelection pca = obj as InputSelection;
-            if (object.ReferenceEquals(pca, null))
+            InputSelection other = obj as InputSelection;
+            if (object.ReferenceEquals(other, null))
                 return false;
 
             // Equality is by version only; Name, ID and Selection are ignored.
-            return CompareTo(pca) == 0;
+            return CompareTo(other) == 0;
         }
 
         // Returns a hash code for the InputSelection.

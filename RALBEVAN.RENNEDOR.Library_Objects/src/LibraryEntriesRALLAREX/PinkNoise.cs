@@ -21,10 +21,10 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }
-            XmlSerializer xmlCompensation = new XmlSerializer(typeof(PinkNoise));
+            XmlSerializer serializer = new XmlSerializer(typeof(PinkNoise));
             // The writer is not closed if serialization throws.
             TextWriter writer = new StreamWriter(fileName);
-            xmlCompensation.Serialize(writer, pinkNoise);
+            serializer.Serialize(writer, pinkNoise);
             writer.Close();
             return true;
         }

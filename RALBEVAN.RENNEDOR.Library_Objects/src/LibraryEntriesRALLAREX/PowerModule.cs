@@ -344,11 +344,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             TextReader textReader = new StreamReader(fileName);
 
             // Use the Deserialize method to restore the object's state.
-            PowerModule thresholdGain =
+            PowerModule powerModule =
               (PowerModule)serializer.Deserialize(textReader);
             textReader.Close();
 
-            return thresholdGain;
+            return powerModule;
         }
 
         #endregion Serializer

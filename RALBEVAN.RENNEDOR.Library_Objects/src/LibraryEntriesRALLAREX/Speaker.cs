@@ -342,46 +342,46 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
                 // Each old group of five is taken as a 48 kHz biquad, with a fixed 1 passed as the
                 // extra coefficient.
-                BiQuadFilter biQuad96 = BiQuadFilter.FromCoefficients(48000, oldEqData.GetValue(i), oldEqData.GetValue(i + 1), oldEqData.GetValue(i + 2), 1, (float)oldEqData.GetValue(i + 3), (float)oldEqData.GetValue(i + 4));
-                BiQuadFilter biQuad192 = null;
+                BiQuadFilter oldFilter = BiQuadFilter.FromCoefficients(48000, oldEqData.GetValue(i), oldEqData.GetValue(i + 1), oldEqData.GetValue(i + 2), 1, (float)oldEqData.GetValue(i + 3), (float)oldEqData.GetValue(i + 4));
+                BiQuadFilter newFilter = null;
                 float b0_24bit = 1;
                 // A filter with only b0 set has no frequency dependence, so it is not resampled.
                 // Its b0 is forced to 1 and the old b0 moves into b0_24bit, which then scales the
                 // three numerator values. For example, an old b0 of 0.5 is written as b2=0, b1=0,
-                // b0=0.5, a2=0, a1=0. biQuad192 refers to the same object as biQuad96 here, so
+                // b0=0.5, a2=0, a1=0. newFilter refers to the same object as oldFilter here, so
                 // forcing b0 changes both.
-                if (biQuad96.a1 == 0 && biQuad96.a2 == 0 && biQuad96.b2 == 0 && biQuad96.b1 == 0)
+                if (oldFilter.a1 == 0 && oldFilter.a2 == 0 && oldFilter.b2 == 0 && oldFilter.b1 == 0)
                 {
-                    biQuad192 = biQuad96;
-                    if (biQuad96.b0 != 1)
+                    newFilter = oldFilter;
+                    if (oldFilter.b0 != 1)
                     {
-                        biQuad192.b0 = 1;
-                        b0_24bit = (float)biQuad96.b0;
+                        newFilter.b0 = 1;
+                        b0_24bit = (float)oldFilter.b0;
                     }
                 }
                 else
                 {
                     // Any filter with a non-zero b1, b2, a1 or a2 is redesigned from 48 kHz to 96
                     // kHz.
-                    biQuad192 = BiQuadFilter.ChangeSamplingRate(48000, 96000, biQuad96);
+                    newFilter = BiQuadFilter.ChangeSamplingRate(48000, 96000, oldFilter);
                 }
 
                 // Order is b2,b1,b0,a2,a1
                 if (gainCorrection > 1 && i == 0)
                 {
-                    _speakerEq.SetValueRallarex(i, biQuad192.b2 * gainCorrection * b0_24bit);
-                    _speakerEq.SetValueRallarex(i + 1, biQuad192.b1 * gainCorrection * b0_24bit);
-                    _speakerEq.SetValueRallarex(i + 2, biQuad192.b0 * gainCorrection * b0_24bit);
-                    _speakerEq.SetValueRallarex(i + 3, biQuad192.a2);
-                    _speakerEq.SetValueRallarex(i + 4, biQuad192.a1);
+                    _speakerEq.SetValueRallarex(i, newFilter.b2 * gainCorrection * b0_24bit);
+                    _speakerEq.SetValueRallarex(i + 1, newFilter.b1 * gainCorrection * b0_24bit);
+                    _speakerEq.SetValueRallarex(i + 2, newFilter.b0 * gainCorrection * b0_24bit);
+                    _speakerEq.SetValueRallarex(i + 3, newFilter.a2);
+                    _speakerEq.SetValueRallarex(i + 4, newFilter.a1);
                 }
                 else
                 {
-                    _speakerEq.SetValueRallarex(i, biQuad192.b2 * b0_24bit);
-                    _speakerEq.SetValueRallarex(i + 1, biQuad192.b1 * b0_24bit);
-                    _speakerEq.SetValueRallarex(i + 2, biQuad192.b0 * b0_24bit);
-                    _speakerEq.SetValueRallarex(i + 3, biQuad192.a2);
-                    _speakerEq.SetValueRallarex(i + 4, biQuad192.a1);
+                    _speakerEq.SetValueRallarex(i, newFilter.b2 * b0_24bit);
+                    _speakerEq.SetValueRallarex(i + 1, newFilter.b1 * b0_24bit);
+                    _speakerEq.SetValueRallarex(i + 2, newFilter.b0 * b0_24bit);
+                    _speakerEq.SetValueRallarex(i + 3, newFilter.a2);
+                    _speakerEq.SetValueRallarex(i + 4, newFilter.a1);
                 }
             }
 
@@ -402,41 +402,41 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
                     eqConfig = new Eq(ref oldEqData, i / 5 + 1);
                 }
 
-                BiQuadFilter biQuad96 = null;
+                BiQuadFilter oldFilter = null;
                 // The loop runs over the old EQ2 size. Groups at or beyond the new EQ2 size get a
                 // 96 kHz unity filter, which passes the b0-only test below and is therefore not
                 // resampled.
                 if (i < _speakerEq2.Size)
                 {
-                    biQuad96 = BiQuadFilter.FromCoefficients(48000, oldEqData2.GetValue(i), oldEqData2.GetValue(i + 1), oldEqData2.GetValue(i + 2), 1f, (float)oldEqData2.GetValue(i + 3), (float)oldEqData2.GetValue(i + 4));
+                    oldFilter = BiQuadFilter.FromCoefficients(48000, oldEqData2.GetValue(i), oldEqData2.GetValue(i + 1), oldEqData2.GetValue(i + 2), 1f, (float)oldEqData2.GetValue(i + 3), (float)oldEqData2.GetValue(i + 4));
                 }
                 else//If there are only 5 additional locations in the speaker data.
                 {
-                    biQuad96 = BiQuadFilter.FromCoefficients(96000, 1f, 0f, 0f, 1, 0, 0);//unity parameters
+                    oldFilter = BiQuadFilter.FromCoefficients(96000, 1f, 0f, 0f, 1, 0, 0);//unity parameters
                 }
                 float b0_24bit = 1;
-                BiQuadFilter biQuad192 = null;
-                if (biQuad96.a1 == 0 && biQuad96.a2 == 0 && biQuad96.b2 == 0 && biQuad96.b1 == 0)
+                BiQuadFilter newFilter = null;
+                if (oldFilter.a1 == 0 && oldFilter.a2 == 0 && oldFilter.b2 == 0 && oldFilter.b1 == 0)
                 {
-                    biQuad192 = biQuad96;
-                    if (biQuad96.b0 != 1)
+                    newFilter = oldFilter;
+                    if (oldFilter.b0 != 1)
                     {
-                        biQuad192.b0 = 1;
-                        b0_24bit = (float)biQuad96.b0;
+                        newFilter.b0 = 1;
+                        b0_24bit = (float)oldFilter.b0;
                     }
                 }
                 else
                 {
-                    biQuad192 = BiQuadFilter.ChangeSamplingRate(48000, 96000, biQuad96);
+                    newFilter = BiQuadFilter.ChangeSamplingRate(48000, 96000, oldFilter);
                 }
-                _speakerEq2.SetValueRallarex(i, biQuad192.b2 * b0_24bit);
-                _speakerEq2.SetValueRallarex(i + 1, biQuad192.b1 * b0_24bit);
-                _speakerEq2.SetValueRallarex(i + 2, biQuad192.b0 * b0_24bit);
-                _speakerEq2.SetValueRallarex(i + 3, biQuad192.a2);
-                _speakerEq2.SetValueRallarex(i + 4, biQuad192.a1);
+                _speakerEq2.SetValueRallarex(i, newFilter.b2 * b0_24bit);
+                _speakerEq2.SetValueRallarex(i + 1, newFilter.b1 * b0_24bit);
+                _speakerEq2.SetValueRallarex(i + 2, newFilter.b0 * b0_24bit);
+                _speakerEq2.SetValueRallarex(i + 3, newFilter.a2);
+                _speakerEq2.SetValueRallarex(i + 4, newFilter.a1);
             }
            
-            BiQuadFilter biQuad96_3 = BiQuadFilter.FromCoefficients(96000, 1f, 0f, 0f, 1, 0, 0);
+            BiQuadFilter unityFilter = BiQuadFilter.FromCoefficients(96000, 1f, 0f, 0f, 1, 0, 0);
             _speakerEq3 = new BaseObject(_speakerEq3Size, _speakerEq3AddressNames);
             //Add unity vals
             _speakerEq3.InitParameterList();
@@ -444,11 +444,11 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             // leaves the signal unchanged until it is edited.
             for (int i = 0; i < SpeakerEq3.Size; i += 5)
             {
-                _speakerEq3.SetValueRallarex(i, biQuad96_3.b2);
-                _speakerEq3.SetValueRallarex(i + 1, biQuad96_3.b1);
-                _speakerEq3.SetValueRallarex(i + 2, biQuad96_3.b0);
-                _speakerEq3.SetValueRallarex(i + 3, biQuad96_3.a2);
-                _speakerEq3.SetValueRallarex(i + 4, biQuad96_3.a1);
+                _speakerEq3.SetValueRallarex(i, unityFilter.b2);
+                _speakerEq3.SetValueRallarex(i + 1, unityFilter.b1);
+                _speakerEq3.SetValueRallarex(i + 2, unityFilter.b0);
+                _speakerEq3.SetValueRallarex(i + 3, unityFilter.a2);
+                _speakerEq3.SetValueRallarex(i + 4, unityFilter.a1);
             }
 
             SpeakerInvert.SetValueRallarex(0, oldSpeaker.SpeakerInvert.GetValue(0));
