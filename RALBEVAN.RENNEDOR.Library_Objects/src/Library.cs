@@ -50,7 +50,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects
             // create the File Transfer Protocol Request
             FtpWebRequest ftpClient = (FtpWebRequest)FtpWebRequest.Create(uploadToPathUrl);            
             ftpClient.Method = WebRequestMethods.Ftp.UploadFile;
-            ftpClient.Credentials = new NetworkCredential(LibrarayFtpUser, LibrarayFtpPassword) as ICredentials;
+            ftpClient.Credentials = new NetworkCredential(LibrarayFtpUser, LibrarayFtpPassword);
 
             // read the specified file in the local machine as an array of bytes
             byte[] byteFile = File.ReadAllBytes(FileNameFullPath);

@@ -402,7 +402,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
         /// <returns></returns>
         private int ReadBackValueToWriteValue(double readBackValue)
         {
-            return (int)(Math.Round(((double)readBackValue) * Math.Pow(2, 23)));
+            return (int)(Math.Round(readBackValue * Math.Pow(2, 23)));
         }
 
         /// <summary>
@@ -423,7 +423,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
         /// <returns></returns>
         private int ReadBackValueToWriteValueRallarex(double readBackValue)
         {
-            return (int)(Math.Round(((double)readBackValue) * Math.Pow(2, 24)));
+            return (int)(Math.Round(readBackValue * Math.Pow(2, 24)));
         }
 
 

@@ -42,24 +42,24 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
         #region Constructors
         public BaseParameterRAM(StreamReader sr)
         {
-            uint paramWord = 0;
-            string retVal = sr.ReadLine();
+            uint address = 0;
+            string line = sr.ReadLine();
             // Skips everything up to the array header of either listing format; if neither header
             // appears, the reader reaches end of stream and the list stays empty.
-            while ((retVal != _startOfParamRam) && (retVal != _startOfParamRamVer4) && (retVal != null))
+            while ((line != _startOfParamRam) && (line != _startOfParamRamVer4) && (line != null))
             {
-                retVal = sr.ReadLine();
+                line = sr.ReadLine();
             }
             // The header line itself holds no data, so the first parameter comes from the
             // following line.
-            retVal = sr.ReadLine();
+            line = sr.ReadLine();
             _parameterList.Clear();
-            while ((retVal != _endOfParamRam) && (retVal != null))
+            while ((line != _endOfParamRam) && (line != null))
             {
                 // Every line up to the closing brace becomes one parameter, numbered by position
                 // from 0; the closing line is not added.
-                _parameterList.Add(new BaseParameter(retVal, paramWord++));
-                retVal = sr.ReadLine();
+                _parameterList.Add(new BaseParameter(line, address++));
+                line = sr.ReadLine();
             }
         }
 
@@ -69,21 +69,21 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
         /// </summary>
         public BaseParameterRAM(StreamReader sr, bool noHeader)
         {
-            uint paramWord = 0;
-            string retVal = sr.ReadLine();
+            uint address = 0;
+            string line = sr.ReadLine();
             if (!noHeader)
             {
-                while ((retVal != _startOfParamRam) && (retVal != _startOfParamRamVer4) && (retVal != null))
+                while ((line != _startOfParamRam) && (line != _startOfParamRamVer4) && (line != null))
                 {
-                    retVal = sr.ReadLine();
+                    line = sr.ReadLine();
                 }
-                retVal = sr.ReadLine();
+                line = sr.ReadLine();
             }
             _parameterList.Clear();
-            while ((retVal != _endOfParamRam) && (retVal != null))
+            while ((line != _endOfParamRam) && (line != null))
             {
-                _parameterList.Add(new BaseParameter(retVal, paramWord++));
-                retVal = sr.ReadLine();
+                _parameterList.Add(new BaseParameter(line, address++));
+                line = sr.ReadLine();
             }
         }
         public BaseParameterRAM()
@@ -108,9 +108,8 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.BaseObjects
             {
                 // A null assignment leaves the current list in place instead of clearing it.
                 if (value == null) return;
-                BaseParameter[] parameters = (BaseParameter[])value;
                 _parameterList.Clear();
-                foreach (BaseParameter param in parameters)
+                foreach (BaseParameter param in value)
                 {
                     _parameterList.Add(param);
                 }

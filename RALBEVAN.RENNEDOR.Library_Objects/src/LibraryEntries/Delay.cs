@@ -81,7 +81,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         {
             if (ms < .001)
                 return 1; // 0 is acutally "bypass" so return 1 as the minimum
-            return Convert.ToUInt32((double)(ms * (double)Delay.sampleRate));
+            return Convert.ToUInt32(ms * (double)Delay.sampleRate);
         }
         private double SamplesToMilliseconds(uint samples)
         {

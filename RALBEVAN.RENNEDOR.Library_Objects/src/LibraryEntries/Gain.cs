@@ -177,7 +177,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         private double ReadBackValueToDB(double readBackValue)
         {
             // A raw value of zero gives negative infinity dB here.
-            return (20 * Math.Log10(((double)readBackValue) / 1));
+            return (20 * Math.Log10(readBackValue / 1));
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntries
         {
             // Negative or very large results do not fit the unsigned cast; gains above about 48 dB
             // exceed 32 bits.
-            return (UInt32)(Math.Round(((double)readBackValue) * Math.Pow(2,23)));
+            return (UInt32)(Math.Round(readBackValue * Math.Pow(2,23)));
         }
 
         /// <summary>

@@ -25,13 +25,13 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
                 Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             }
 
-            XmlSerializer writer = new XmlSerializer(typeof(EnableSecondPage));
+            XmlSerializer serializer = new XmlSerializer(typeof(EnableSecondPage));
 
             // The writer is not disposed if Serialize throws, leaving the file handle open until
             // collection.
-            TextWriter file = new StreamWriter(fileName);
-            writer.Serialize(file, enableSecondPage);
-            file.Close();
+            TextWriter writer = new StreamWriter(fileName);
+            serializer.Serialize(writer, enableSecondPage);
+            writer.Close();
 
             return true;
         }
@@ -42,10 +42,10 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
         /// </summary>
         public static bool Deserialize(ref EnableSecondPage enableSecondPage, string fileName)
         {
-            XmlSerializer reader = new XmlSerializer(typeof(EnableSecondPage));
-            TextReader file = new StreamReader(fileName);
-            enableSecondPage = (EnableSecondPage)reader.Deserialize(file);
-            file.Close();
+            XmlSerializer serializer = new XmlSerializer(typeof(EnableSecondPage));
+            TextReader reader = new StreamReader(fileName);
+            enableSecondPage = (EnableSecondPage)serializer.Deserialize(reader);
+            reader.Close();
             return true;
         }
 

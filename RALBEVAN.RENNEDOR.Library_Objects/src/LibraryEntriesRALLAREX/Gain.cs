@@ -19,7 +19,7 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
 
         /// <summary>
         /// Per-channel gain address names, eight channels. These must stay in the same order as
-        /// _inputSelectionPrefix.
+        /// _gainPrefix.
         /// </summary>
         private string[] _gainAddressNames = 
             {
@@ -33,9 +33,9 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
                 "MOD_INSTALLER_CONTROLS_INSTALLERVOLUME8_GAINALGNS145X16GAIN_ADDR"
             };
 
-        private string _inputSelectionMemoryPageSuffix = "_MEMORYPAGE";
+        private string _gainMemoryPageSuffix = "_MEMORYPAGE";
 
-        private string[] _inputSelectionPrefix =
+        private string[] _gainPrefix =
             {
                 "MOD_INSTALLER_CONTROLS_INSTALLERVOLUME1_GAINALGNS145X9GAIN",
                 "MOD_INSTALLER_CONTROLS_INSTALLERVOLUME2_GAINALGNS145X10GAIN",

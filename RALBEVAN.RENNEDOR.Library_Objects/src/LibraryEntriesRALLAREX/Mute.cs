@@ -44,8 +44,8 @@ namespace RALBEVAN.RENNEDOR.Library_Objects.LibraryEntriesRALLAREX
             "MOD_SPEAKER_CONTROLS_SPEAKERMUTE_ALG0_MUTE7_ADDR"
 
                 };
-        string _inputSelectionMemoryPageSuffix = "_MEMORYPAGE";
-        string[] _inputSelectionPrefix = new string[] {
+        string _muteMemoryPageSuffix = "_MEMORYPAGE";
+        string[] _mutePrefix = new string[] {
                   "MOD_SPEAKER_CONTROLS_SPEAKERMUTE_ALG0_MUTE0",
                   "MOD_SPEAKER_CONTROLS_SPEAKERMUTE_ALG0_MUTE1",
                   "MOD_SPEAKER_CONTROLS_SPEAKERMUTE_ALG0_MUTE2",
