@@ -121,9 +121,9 @@ namespace RALBEVAN.Communication
             {
                 return;
             }
-            var exceptionToString = "Failed to get number of devices (error " + _Status + ")";
-            NotifyStatusMessage(exceptionToString);
-            Log(exceptionToString);
+            var failCountString = "Failed to get number of devices (error " + _Status + ")";
+            NotifyStatusMessage(failCountString);
+            Log(failCountString);
         }
 
         
@@ -157,7 +157,7 @@ namespace RALBEVAN.Communication
             {
                 string.Format("{0:x}", deviceList[i].LocId);
                 deviceList[i].SerialNumber.ToString(CultureInfo.InvariantCulture);
-                var tempserial = deviceList[i].Description.ToString(CultureInfo.InvariantCulture);
+                var description = deviceList[i].Description.ToString(CultureInfo.InvariantCulture);
                 var tempProdName = deviceList[i].Description.ToString(CultureInfo.InvariantCulture);
                 // Only descriptions of at least four characters are checked, because the "TF10" test
                 // below takes their first four.
@@ -178,9 +178,9 @@ namespace RALBEVAN.Communication
                         }
                     }
                     isAlchemyfound = true;
-                    if (!_connectedDevices.ContainsKey(tempserial))
+                    if (!_connectedDevices.ContainsKey(description))
                     {
-                        _connectedDevices.TryAdd(tempserial,new USBDevice
+                        _connectedDevices.TryAdd(description,new USBDevice
                         {
                             DeviceIndex = i,
                             Flags = string.Format("{0:x}", deviceList[i].Flags),
@@ -396,10 +396,10 @@ namespace RALBEVAN.Communication
             _Status = _Device.Write(dataToWrite, dataToWrite.Length, ref bytesSent);
             if (_Status != FTDI.FT_STATUS.FT_OK)
             {
-                string failReadString = "Failed to write to device (error " + _Status + ")";
-                NotifyStatusMessage(failReadString);
+                string failWriteString = "Failed to write to device (error " + _Status + ")";
+                NotifyStatusMessage(failWriteString);
 
-                SysLogger.Instance.WriteLine(failReadString);
+                SysLogger.Instance.WriteLine(failWriteString);
                 return 0;
             }
             var dataTransmitted = string.Format("Sending 0x{0:X2} ({0}) bytes: {1} ", dataToWrite.Length, DumpData(dataToWrite));

@@ -151,12 +151,12 @@ namespace RALBEVAN.Communication
             var dbcDevType = Marshal.ReadInt32(IParam, 4);
             if (dbcDevType == (int)Win32.DBT_DEVTYP.DEVTYP_DEVICEINTERFACE) // This part we need...
             {
-                var dbcVol = (Win32.DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(IParam, typeof(Win32.DEV_BROADCAST_DEVICEINTERFACE));
+                var deviceInterface = (Win32.DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(IParam, typeof(Win32.DEV_BROADCAST_DEVICEINTERFACE));
                 // The interface path is split on '#' and the third field is taken, so a path with
                 // fewer than three fields throws IndexOutOfRangeException.
-                var sCharArray = new string(dbcVol.dbcc_name);
-                var _t = sCharArray.Split('#');
-                serialNumber = _t[2];
+                var devicePath = new string(deviceInterface.dbcc_name);
+                var pathParts = devicePath.Split('#');
+                serialNumber = pathParts[2];
             }
             return serialNumber;
         }
