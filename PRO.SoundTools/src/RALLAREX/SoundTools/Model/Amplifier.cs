@@ -449,10 +449,10 @@ namespace RALLAREX.SoundTools.Model
             // text must hold three comma-separated booleans, e.g. "True,False,False". Other text
             // makes bool.Parse throw, and fewer than three entries throw IndexOutOfRangeException.
             string bridgeStatConfig = RennedorConfig.GetBridgedStatConfig(restoredXML);
-            string[] ozBridgeState = bridgeStatConfig.Split(',');
-            BridgedChannel3 = bool.Parse(ozBridgeState[0]);
-            BridgedChannel5 = bool.Parse(ozBridgeState[1]);
-            BridgedChannel7 = bool.Parse(ozBridgeState[2]);
+            string[] bridgeStates = bridgeStatConfig.Split(',');
+            BridgedChannel3 = bool.Parse(bridgeStates[0]);
+            BridgedChannel5 = bool.Parse(bridgeStates[1]);
+            BridgedChannel7 = bool.Parse(bridgeStates[2]);
             // The bridge state goes to flash now, before the DSP group is built. The group's
             // parameter-RAM task writes it to flash again on success.
             UpdateBridgeStateFlash();
@@ -472,8 +472,8 @@ namespace RALLAREX.SoundTools.Model
         }
         public ConfigureErrors LoadDefaultConfiguration(IUSBDevice device)
         {
-            string factoryConfigXML = RennedorConfig.GetDefaultConfiguration();
-            return ConfigureAmplifier(device, factoryConfigXML);
+            string defaultConfigXML = RennedorConfig.GetDefaultConfiguration();
+            return ConfigureAmplifier(device, defaultConfigXML);
         }
 
         public ConfigureErrors LoadFactoryConfiguration(IUSBDevice device)
@@ -483,8 +483,8 @@ namespace RALLAREX.SoundTools.Model
         }
         public ConfigureErrors LoadTestConfiguration()
         {
-            string factoryConfigXML = RennedorConfig.GetTestConfiguration();
-            return ConfigureAmplifier(null, factoryConfigXML);
+            string testConfigXML = RennedorConfig.GetTestConfiguration();
+            return ConfigureAmplifier(null, testConfigXML);
         }
 
         private void UpdateDspTask(bool resetAfter)
@@ -716,32 +716,32 @@ namespace RALLAREX.SoundTools.Model
         /// </summary>
         private bool ConfigurePowerLevel(string model, int ampVersion)
         {
-            bool tfusion = false;
+            bool hasTransformer = false;
             bool wss = false;
 
             // A four-character model has no suffix. For five characters, the fifth character
-            // decides both flags: T sets tfusion and P sets wss. For longer models, tfusion comes
-            // from the sixth character and wss still from the fifth.
+            // decides both flags: T sets hasTransformer and P sets wss. For longer models,
+            // hasTransformer comes from the sixth character and wss still from the fifth.
             if (model.Length == 4)
             {
-                tfusion = false;
+                hasTransformer = false;
                 wss = false;
             }
             else if (model.Length == 5)
             {
-                tfusion = model[4].ToString().ToUpper() == "T";
+                hasTransformer = model[4].ToString().ToUpper() == "T";
                 wss = model[4].ToString().ToUpper() == "P";
             }
             else if (model.Length > 5)
             {
-                tfusion = model[5].ToString().ToUpper() == "T";
+                hasTransformer = model[5].ToString().ToUpper() == "T";
                 wss = model[4].ToString().ToUpper() == "P";
             }
 
-            Channel1.Power.Trasformer = tfusion;
-            Channel2.Power.Trasformer = tfusion;
-            Channel3.Power.Trasformer = tfusion;
-            Channel4.Power.Trasformer = tfusion;
+            Channel1.Power.Trasformer = hasTransformer;
+            Channel2.Power.Trasformer = hasTransformer;
+            Channel3.Power.Trasformer = hasTransformer;
+            Channel4.Power.Trasformer = hasTransformer;
 
             Channel1.Power.AmpVersion = ampVersion;
             Channel2.Power.AmpVersion = ampVersion;
@@ -758,10 +758,10 @@ namespace RALLAREX.SoundTools.Model
             // the default st3/st6 module, and FilePreFix is left as it was.
             if (Is8ChannelAmp)
             {
-                Channel5.Power.Trasformer = tfusion;
-                Channel6.Power.Trasformer = tfusion;
-                Channel7.Power.Trasformer = tfusion;
-                Channel8.Power.Trasformer = tfusion;
+                Channel5.Power.Trasformer = hasTransformer;
+                Channel6.Power.Trasformer = hasTransformer;
+                Channel7.Power.Trasformer = hasTransformer;
+                Channel8.Power.Trasformer = hasTransformer;
 
                 Channel5.Power.AmpVersion = ampVersion;
                 Channel6.Power.AmpVersion = ampVersion;
@@ -884,10 +884,10 @@ namespace RALLAREX.SoundTools.Model
         /// </summary>
         private static string GetAmpVersion(string name)
         {
-            string[] ozNameVersion = name.Trim().Split(' ');
-            string ozSn = ozNameVersion[ozNameVersion.Count() - 1];
-            string model = ozSn.Substring(7, 1).ToUpper();
-            return model;
+            string[] words = name.Trim().Split(' ');
+            string lastWord = words[words.Count() - 1];
+            string ampVersion = lastWord.Substring(7, 1).ToUpper();
+            return ampVersion;
         }
 
         /// <summary>
@@ -896,9 +896,9 @@ namespace RALLAREX.SoundTools.Model
         /// </summary>
         private static string GetModel(string name)
         {
-            string[] ozNameVersion = name.Trim().Split(' ');
-            string ozSn = ozNameVersion[ozNameVersion.Count() - 1];
-            string model = ozSn.Substring(0, 6);
+            string[] words = name.Trim().Split(' ');
+            string lastWord = words[words.Count() - 1];
+            string model = lastWord.Substring(0, 6);
             return model;
         }
 
@@ -1397,7 +1397,7 @@ namespace RALLAREX.SoundTools.Model
             RennedorWorkPacket p = new RennedorWorkPacket(DeviceCommand.ReadDeviceConfiguration);
             RennedorPacketHeader header = null;
             List<byte> response = null;
-            string firmwareVersion = null;
+            string configuration = null;
             List<DeviceResponse> expectedResponses = new List<DeviceResponse>()
                                                          {
                                                              DeviceResponse.ConfigurationDescription,
@@ -1406,9 +1406,9 @@ namespace RALLAREX.SoundTools.Model
             protocolManager.WriteDeviceAndReadResponse(p, expectedResponses, ref header, ref response);
             if (header != null && header.Command == DeviceCommand.ConfigurationDescription && response.Count > 0)
             {
-                firmwareVersion = Encoding.UTF8.GetString(response.ToArray());
+                configuration = Encoding.UTF8.GetString(response.ToArray());
             }
-            return firmwareVersion;
+            return configuration;
         }
 
 
@@ -1630,8 +1630,8 @@ namespace RALLAREX.SoundTools.Model
             // HostToNetworkOrder swaps the bytes on a little-endian host, so GetBytes then emits
             // the address high byte first: 0x1234 goes out as 0x12, 0x34. The cast to short keeps
             // the bit pattern of addresses above 0x7FFF.
-            short hostByteOrder = IPAddress.HostToNetworkOrder((short)address);
-            p.Data.AddRange(BitConverter.GetBytes(hostByteOrder));
+            short networkOrderAddress = IPAddress.HostToNetworkOrder((short)address);
+            p.Data.AddRange(BitConverter.GetBytes(networkOrderAddress));
             p.Data.AddRange(Encoding.UTF8.GetBytes(displayText).ToList());
             RennedorPacketHeader header = null;
             List<byte> response = null;
@@ -1667,8 +1667,8 @@ namespace RALLAREX.SoundTools.Model
         public string ReadDspRegisterThread(ushort address, ushort byteCount)
         {
             RennedorWorkPacket p = new RennedorWorkPacket(DeviceCommand.ReadDSPRegisterMemory);
-            short hostByteOrder = IPAddress.HostToNetworkOrder((short)address);
-            p.Data.AddRange(BitConverter.GetBytes(hostByteOrder));
+            short networkOrderAddress = IPAddress.HostToNetworkOrder((short)address);
+            p.Data.AddRange(BitConverter.GetBytes(networkOrderAddress));
 
             p.Data.AddRange(BitConverter.GetBytes(byteCount));
             List<DeviceResponse> expectedResponses = new List<DeviceResponse>()
@@ -1704,8 +1704,8 @@ namespace RALLAREX.SoundTools.Model
             RennedorWorkPacket p = new RennedorWorkPacket(DeviceCommand.WriteDSPRegisterMemory);
             // The address goes out high byte first, as in WriteDisplayThread, followed by the raw
             // register data.
-            short hostByteOrder = IPAddress.HostToNetworkOrder((short)Address);
-            p.Data.AddRange(BitConverter.GetBytes(hostByteOrder));
+            short networkOrderAddress = IPAddress.HostToNetworkOrder((short)Address);
+            p.Data.AddRange(BitConverter.GetBytes(networkOrderAddress));
             p.Data.AddRange(Data);
 
             //************ Write Successful signal ***************************//
@@ -1727,8 +1727,8 @@ namespace RALLAREX.SoundTools.Model
         {
             RennedorWorkPacket p = new RennedorWorkPacket(deviceCommand);
             // The two-byte address is high byte first, and the data follows it unchanged.
-            short hostByteOrder = IPAddress.HostToNetworkOrder((short) address);
-            p.Data.AddRange(BitConverter.GetBytes(hostByteOrder));
+            short networkOrderAddress = IPAddress.HostToNetworkOrder((short) address);
+            p.Data.AddRange(BitConverter.GetBytes(networkOrderAddress));
             p.Data.AddRange(data);
             return p;
         }

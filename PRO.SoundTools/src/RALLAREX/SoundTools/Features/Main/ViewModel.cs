@@ -424,7 +424,7 @@ namespace RALLAREX.SoundTools.Features.Main {
       /// Several branches show modal dialogs and end disconnected. With resetting set, the first
       /// pro-config prompt is skipped, and an out-of-sync display is reset instead of refused.
       /// </summary>
-      private void ConnectToAmplifier(string serialNumber, bool resetting = false, RestType restType = RestType.None) {
+      private void ConnectToAmplifier(string description, bool resetting = false, RestType restType = RestType.None) {
 
          // This starts true, so if it is false at the check further down, the only cause is the
          // port connect failing inside the progress action. Every branch where a dialog answer is
@@ -438,7 +438,7 @@ namespace RALLAREX.SoundTools.Features.Main {
 
          // An empty or null identifier returns at once, with no dialog and no status change. The
          // CurrentAmplifier setter relies on this when it passes an empty string.
-         if (string.IsNullOrEmpty(serialNumber)) {
+         if (string.IsNullOrEmpty(description)) {
             return;
          }
 
@@ -450,7 +450,7 @@ namespace RALLAREX.SoundTools.Features.Main {
 
             // This runs inside the modal progress window opened by ShowSimpleProgress. Everything
             // after that call sees the finished connect attempt.
-            if (!_DataManager.USBDevicePort.ConnectToAmplifier(serialNumber)) {
+            if (!_DataManager.USBDevicePort.ConnectToAmplifier(description)) {
                result = false;
                return;
             }
@@ -1901,9 +1901,9 @@ namespace RALLAREX.SoundTools.Features.Main {
       private void RefreshAmplifiers() {
          // Read before disconnecting and passed back in as the identifier to reconnect. With
          // resetting true, an out-of-sync display is reset rather than refused.
-         string serialNumber = _DataManager.USBDevicePort.DeviceInfo.Description;
+         string description = _DataManager.USBDevicePort.DeviceInfo.Description;
          DisconnectFromAmplifier();
-         ConnectToAmplifier(serialNumber, true);
+         ConnectToAmplifier(description, true);
          StatusChanged();
       }
 
@@ -1927,9 +1927,9 @@ namespace RALLAREX.SoundTools.Features.Main {
             if ((result != null) && ((bool)result)) {
                // The identifier is read before DisconnectFromAmplifier closes the port, then
                // passed back in to reconnect to the same device.
-               var serialNumber = _DataManager.USBDevicePort.DeviceInfo.Description;
+               var description = _DataManager.USBDevicePort.DeviceInfo.Description;
                DisconnectFromAmplifier();
-               ConnectToAmplifier(serialNumber, true, RestType.Factory);
+               ConnectToAmplifier(description, true, RestType.Factory);
                StatusChanged();
             }
       }
@@ -1947,9 +1947,9 @@ namespace RALLAREX.SoundTools.Features.Main {
       /// the user declines, the amplifier is left disconnected.
       /// </summary>
       private void ResetToTest() {
-         var serialNumber = _DataManager.USBDevicePort.DeviceInfo.Description;
+         var description = _DataManager.USBDevicePort.DeviceInfo.Description;
          DisconnectFromAmplifier();
-         ConnectToAmplifier(serialNumber, true, RestType.Test);
+         ConnectToAmplifier(description, true, RestType.Test);
          StatusChanged();
       }
 
