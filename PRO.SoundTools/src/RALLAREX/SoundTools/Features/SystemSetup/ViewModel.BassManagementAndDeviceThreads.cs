@@ -518,9 +518,9 @@ namespace RALLAREX.SoundTools.Features.SystemSetup {
         /// </summary>
         private PowerModule GetSpeakerPowerModule(string powerModule) {
 
-            foreach (PowerModule speaker in powerModules) {
-                if (speaker.ShortName.Trim().ToUpper() == powerModule.Trim().ToUpper()) {
-                    return speaker;
+            foreach (PowerModule module in powerModules) {
+                if (module.ShortName.Trim().ToUpper() == powerModule.Trim().ToUpper()) {
+                    return module;
                 }
             }
             return null;

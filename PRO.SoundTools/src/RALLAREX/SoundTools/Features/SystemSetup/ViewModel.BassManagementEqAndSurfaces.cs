@@ -22,37 +22,37 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             // Both filters use a 96000 Hz sample rate and the same corner, so the low-pass in
             // BassManagementEQLow and the high-pass in BassManagementEQHigh cross over at newFreq.
             // For example, a speaker set to 100 Hz gets both halves at 100 Hz.
-            var filter = RALBEVAN.Dsp.BiQuadFilter.ButterworthLowPassFilter(96000f, newFreq, 0f);
-            var subFilter = RALBEVAN.Dsp.BiQuadFilter.ButterworthHighPassFilter(96000f, newFreq, 0f);
+            var lowPassFilter = RALBEVAN.Dsp.BiQuadFilter.ButterworthLowPassFilter(96000f, newFreq, 0f);
+            var highPassFilter = RALBEVAN.Dsp.BiQuadFilter.ButterworthHighPassFilter(96000f, newFreq, 0f);
 
             // Slot order is b2, b1, b0, a2, a1, and a0 is never written. Each value is a hex float
             // followed by a comma, so keep both the order and the trailing comma when editing any
             // slot.
-            eqCustom.BassManagementEQLow.SetDataValue(0, DataManager.ConvertFloatToHex((float)filter.b2) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(1, DataManager.ConvertFloatToHex((float)filter.b1) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(2, DataManager.ConvertFloatToHex((float)filter.b0) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(3, DataManager.ConvertFloatToHex((float)filter.a2) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(4, DataManager.ConvertFloatToHex((float)filter.a1) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(0, DataManager.ConvertFloatToHex((float)lowPassFilter.b2) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(1, DataManager.ConvertFloatToHex((float)lowPassFilter.b1) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(2, DataManager.ConvertFloatToHex((float)lowPassFilter.b0) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(3, DataManager.ConvertFloatToHex((float)lowPassFilter.a2) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(4, DataManager.ConvertFloatToHex((float)lowPassFilter.a1) + ",");
             // Slots 5 to 9 receive the same b2, b1, b0, a2, a1 as slots 0 to 4, so both five-slot
             // groups of BassManagementEQLow hold one identical low-pass biquad.
-            eqCustom.BassManagementEQLow.SetDataValue(5, DataManager.ConvertFloatToHex((float)filter.b2) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(6, DataManager.ConvertFloatToHex((float)filter.b1) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(7, DataManager.ConvertFloatToHex((float)filter.b0) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(8, DataManager.ConvertFloatToHex((float)filter.a2) + ",");
-            eqCustom.BassManagementEQLow.SetDataValue(9, DataManager.ConvertFloatToHex((float)filter.a1) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(5, DataManager.ConvertFloatToHex((float)lowPassFilter.b2) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(6, DataManager.ConvertFloatToHex((float)lowPassFilter.b1) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(7, DataManager.ConvertFloatToHex((float)lowPassFilter.b0) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(8, DataManager.ConvertFloatToHex((float)lowPassFilter.a2) + ",");
+            eqCustom.BassManagementEQLow.SetDataValue(9, DataManager.ConvertFloatToHex((float)lowPassFilter.a1) + ",");
 
-            eqCustom.BassManagementEQHigh.SetDataValue(0, DataManager.ConvertFloatToHex((float)subFilter.b2) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(1, DataManager.ConvertFloatToHex((float)subFilter.b1) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(2, DataManager.ConvertFloatToHex((float)subFilter.b0) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(3, DataManager.ConvertFloatToHex((float)subFilter.a2) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(4, DataManager.ConvertFloatToHex((float)subFilter.a1) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(0, DataManager.ConvertFloatToHex((float)highPassFilter.b2) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(1, DataManager.ConvertFloatToHex((float)highPassFilter.b1) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(2, DataManager.ConvertFloatToHex((float)highPassFilter.b0) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(3, DataManager.ConvertFloatToHex((float)highPassFilter.a2) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(4, DataManager.ConvertFloatToHex((float)highPassFilter.a1) + ",");
             // As with the low-pass, slots 5 to 9 repeat the high-pass coefficients of slots 0 to
             // 4.
-            eqCustom.BassManagementEQHigh.SetDataValue(5, DataManager.ConvertFloatToHex((float)subFilter.b2) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(6, DataManager.ConvertFloatToHex((float)subFilter.b1) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(7, DataManager.ConvertFloatToHex((float)subFilter.b0) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(8, DataManager.ConvertFloatToHex((float)subFilter.a2) + ",");
-            eqCustom.BassManagementEQHigh.SetDataValue(9, DataManager.ConvertFloatToHex((float)subFilter.a1) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(5, DataManager.ConvertFloatToHex((float)highPassFilter.b2) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(6, DataManager.ConvertFloatToHex((float)highPassFilter.b1) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(7, DataManager.ConvertFloatToHex((float)highPassFilter.b0) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(8, DataManager.ConvertFloatToHex((float)highPassFilter.a2) + ",");
+            eqCustom.BassManagementEQHigh.SetDataValue(9, DataManager.ConvertFloatToHex((float)highPassFilter.a1) + ",");
         }
         /// <summary>
         /// Writes the stock bass-management EQ for one channel. Channel numbers of 0 or below are
@@ -358,12 +358,12 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             foreach (var param in List)
             {
                 var data = new string[]{param.Data};
-                var workPacketWALC = CreateWorkPacket(DeviceCommand.WriteRegister, (ushort) param.Address, DataManager.ConvertHextoBytes(data));
+                var writeRegisterPacket = CreateWorkPacket(DeviceCommand.WriteRegister, (ushort) param.Address, DataManager.ConvertHextoBytes(data));
                 
 
                 var task = (new UpdateTask("Update Delay and Level",
                                                 "Delay and level write complete.",
-                                                workPacketWALC,
+                                                writeRegisterPacket,
                                                 ExecuteWrite) { OnError = () => NotifyErrorMessage("An error occurred while writing to RALLAREX.  If this error persists, please contact customer support.") });
                 taskGroup.Add(task);
             }
@@ -435,45 +435,45 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             PowerModule sftThree = GetSpeakerPowerModule("sft3");
             PowerModule hrdThree = GetSpeakerPowerModule("hrd3");
 
-            var routeValues = new ConcurrentDictionary<ushort, List<string>>();
+            var compressorRegisterMap = new ConcurrentDictionary<ushort, List<string>>();
 
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.LeftChannelNumber,   RallarexSystemChannelLayout.LeftModel,   rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.RightChannelNumber,  RallarexSystemChannelLayout.RightModel,  rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.CenterChannelNumber, RallarexSystemChannelLayout.CenterModel, rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.LeftChannelNumber,   RallarexSystemChannelLayout.LeftModel,   rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RightChannelNumber,  RallarexSystemChannelLayout.RightModel,  rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.CenterChannelNumber, RallarexSystemChannelLayout.CenterModel, rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
 
             // The left and right channels of each pair share one model setting.
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.LeftSideChannelNumber,  RallarexSystemChannelLayout.SideModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.RightSideChannelNumber, RallarexSystemChannelLayout.SideModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.LeftSideChannelNumber,  RallarexSystemChannelLayout.SideModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RightSideChannelNumber, RallarexSystemChannelLayout.SideModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
 
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.LeftTopChannelNumber,  RallarexSystemChannelLayout.TopModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.RightTopChannelNumber, RallarexSystemChannelLayout.TopModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.LeftTopChannelNumber,  RallarexSystemChannelLayout.TopModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RightTopChannelNumber, RallarexSystemChannelLayout.TopModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
 
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.LeftRearChannelNumber,  RallarexSystemChannelLayout.RearModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
-            AddCompressor(ref routeValues, RallarexSystemChannelLayout.RightRearChannelNumber, RallarexSystemChannelLayout.RearModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.LeftRearChannelNumber,  RallarexSystemChannelLayout.RearModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
+            AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RightRearChannelNumber, RallarexSystemChannelLayout.RearModel,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, false);
 
             // The sub channel number decides the model. Channel 1 takes Sub1Model, and any other
             // number, including an unassigned one, takes Sub2Model. The final true marks these
             // calls as sub channels.
             if (RallarexSystemChannelLayout.LeftSubChannelNumber == 1)
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.LeftSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.LeftSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             else
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.LeftSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.LeftSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             if (RallarexSystemChannelLayout.RightSubChannelNumber == 1)
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.RightSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RightSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             else
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.RightSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RightSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             if (RallarexSystemChannelLayout.CenterSubChannelNumber == 1)
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.CenterSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.CenterSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             else
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.CenterSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.CenterSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             if (RallarexSystemChannelLayout.RearSubChannelNumber == 1)
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.RearSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RearSubChannelNumber, RallarexSystemChannelLayout.Sub1Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
             else
-                AddCompressor(ref routeValues, RallarexSystemChannelLayout.RearSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
+                AddCompressor(ref compressorRegisterMap, RallarexSystemChannelLayout.RearSubChannelNumber, RallarexSystemChannelLayout.Sub2Model,rallarexModelArray, sftThree, hrdThree, sftSix, hrdSix, true);
 
             // All compressor values are applied to parameterRam in one call, after every channel
             // has been collected.
-            BaseObject.ReplaceParams(routeValues, ref parameterRam);
+            BaseObject.ReplaceParams(compressorRegisterMap, ref parameterRam);
             
         }
     }

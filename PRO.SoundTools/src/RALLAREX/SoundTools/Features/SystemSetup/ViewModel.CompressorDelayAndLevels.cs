@@ -530,12 +530,12 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 // match it. The reference is the maximum of all thirteen distances, so this gap is
                 // never negative. For example, reference 30 and distance 19 give 11 / 1125 * 1000
                 // ≈ 9.78 ms.
-                double nanoSec = referenceDistanceDelay - distance.DistanceToChair;
+                double extraDistance = referenceDistanceDelay - distance.DistanceToChair;
 
 
                 // The single Delay object is shared by every channel, so Milliseconds has to be
                 // set right before GetParameterList reads it.
-                delay.Milliseconds = (nanoSec / 1125.0) * 1000;
+                delay.Milliseconds = (extraDistance / 1125.0) * 1000;
 
                 string[] data = new string[1];
                 List<BaseParameter> parameterList = delay.GetParameterList(channelNumber);
@@ -614,12 +614,12 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             {
                 // Same rule as the byte overload: the farthest speaker gets 0 ms and the gap is
                 // never negative because the reference is the maximum of all distances.
-                double nanoSec = referenceDistanceDelay - distance.DistanceToChair;
+                double extraDistance = referenceDistanceDelay - distance.DistanceToChair;
 
 
                 // The shared Delay object has to be updated before GetParameterList reads it, as
                 // in the byte overload.
-                delay.Milliseconds = (nanoSec / 1125.0) * 1000;
+                delay.Milliseconds = (extraDistance / 1125.0) * 1000;
 
                 List<string> data = new List<string>();
                 data.Add("");

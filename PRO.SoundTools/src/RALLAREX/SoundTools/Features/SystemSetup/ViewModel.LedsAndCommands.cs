@@ -320,8 +320,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             // dirty flash alone while disconnected skips the confirmation.
             if (ActivateFlashUpdateUpdateButton || this._isDspDirty)
             {
-                BackupToFile bf = new BackupToFile();
-                bool? result = bf.ShowDialog();
+                BackupToFile backupDialog = new BackupToFile();
+                bool? result = backupDialog.ShowDialog();
 
                 // Only an explicit true continues. False or null, from a closed dialog, cancels
                 // the backup.
@@ -377,8 +377,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             bool? result = dialog.ShowDialog();
             // Cancelling the file choice ends the restore before any confirmation is asked.
             if (result != true) return;
-            RestoreFromFile bf = new RestoreFromFile();
-            result = bf.ShowDialog();
+            RestoreFromFile restoreDialog = new RestoreFromFile();
+            result = restoreDialog.ShowDialog();
             // The file is read only after an explicit true confirmation.
             if (result == true)
                 this.RestoreDspTask(dialog.FileName);

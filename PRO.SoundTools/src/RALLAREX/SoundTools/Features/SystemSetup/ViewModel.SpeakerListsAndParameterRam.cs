@@ -163,8 +163,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                     }
                     catch (Exception e)
                     {
-                        var ex = new ErrorMessageWindow(file.FullName + e.Message);
-                        ex.ShowDialog();
+                        var errorWindow = new ErrorMessageWindow(file.FullName + e.Message);
+                        errorWindow.ShowDialog();
                     }
                 }
             }
@@ -683,8 +683,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
 
             ConnectAmp(ref _protocolManager);
 
-            var task = UpdateDsp(restToFactory);
-            UpdateTaskGroupProgress progress = new UpdateTaskGroupProgress(task);
+            var taskGroup = UpdateDsp(restToFactory);
+            UpdateTaskGroupProgress progress = new UpdateTaskGroupProgress(taskGroup);
             var progressWin = new ProgressWindow(progress);
             progressWin.Owner = _wizardView;
             progressWin.ShowDialog();

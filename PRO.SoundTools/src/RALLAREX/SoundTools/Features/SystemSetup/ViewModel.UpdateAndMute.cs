@@ -900,9 +900,9 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
         {
             // Unlike WriteDisplay, no address goes ahead of the text; the UTF-8 bytes are the
             // whole payload. A null header counts as success.
-            RennedorWorkPacket cmdSetDisplay = new RennedorWorkPacket(DeviceCommand.LogoImage);
+            RennedorWorkPacket logoImagePacket = new RennedorWorkPacket(DeviceCommand.LogoImage);
 
-            cmdSetDisplay.Data.AddRange(Encoding.UTF8.GetBytes(displayText).ToList());
+            logoImagePacket.Data.AddRange(Encoding.UTF8.GetBytes(displayText).ToList());
 
             statusMessage = string.Empty;
 
@@ -917,7 +917,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                                             };
 
             protocolManager.WriteDeviceAndReadResponse(
-                cmdSetDisplay,
+                logoImagePacket,
                 expectedResponses,
                 ref header,
                 ref data);
@@ -969,8 +969,8 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             // The 16-bit address goes first in network (big-endian) order on any host. Example:
             // address 0x0102 is sent as 01 02. The Int16 cast keeps the same 16 bits for addresses
             // above 32767.
-            var addy = IPAddress.HostToNetworkOrder((Int16)address);
-            cmdSetDisplay.Data.AddRange(BitConverter.GetBytes(addy));
+            var networkOrderAddress = IPAddress.HostToNetworkOrder((Int16)address);
+            cmdSetDisplay.Data.AddRange(BitConverter.GetBytes(networkOrderAddress));
             // The text follows the address as UTF-8, with no length prefix or terminator added
             // here.
             cmdSetDisplay.Data.AddRange(Encoding.UTF8.GetBytes(displayText).ToList());
@@ -1094,7 +1094,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
 
             if (!string.IsNullOrEmpty(sub1Model))
             {
-                var lefty = this.RallarexSystemChannelLayout.LeftSubChannelNumber;
+                var left = this.RallarexSystemChannelLayout.LeftSubChannelNumber;
                 var right = this.RallarexSystemChannelLayout.RightSubChannelNumber;
                 var center = this.RallarexSystemChannelLayout.CenterSubChannelNumber;
                 var localSpeaker = GetSpeakerModel(sub1Model);
@@ -1102,9 +1102,9 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                 {
                     // sub1Model goes to each left, right or center sub role that sits on channel
                     // 1. sub2Model below does the same for channel 2.
-                    if (lefty == 1)
+                    if (left == 1)
                     {
-                        WriteSpeakerProgram(WriteSpeakerModelDSP(localSpeaker, lefty), lefty);
+                        WriteSpeakerProgram(WriteSpeakerModelDSP(localSpeaker, left), left);
                     }
 
                     if (right == 1)
@@ -1121,15 +1121,15 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
 
             if (!string.IsNullOrEmpty(sub2Model))
             {
-                var lefty = this.RallarexSystemChannelLayout.LeftSubChannelNumber;
+                var left = this.RallarexSystemChannelLayout.LeftSubChannelNumber;
                 var right = this.RallarexSystemChannelLayout.RightSubChannelNumber;
                 var center = this.RallarexSystemChannelLayout.CenterSubChannelNumber;
                 var localSpeaker = GetSpeakerModel(sub2Model);
                 if (localSpeaker != null)
                 {
-                    if (lefty == 2)
+                    if (left == 2)
                     {
-                        WriteSpeakerProgram(WriteSpeakerModelDSP(localSpeaker, lefty), lefty);
+                        WriteSpeakerProgram(WriteSpeakerModelDSP(localSpeaker, left), left);
                     }
 
                     if (right == 2)
@@ -1179,12 +1179,12 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             BitSet(ref fixRam, 2, blt5_6);
             BitSet(ref fixRam, 3, blt7_8);
 
-            RennedorWorkPacket gainsWorkPacket = new RennedorWorkPacket(DeviceCommand.ConfigurationFixRam);
+            RennedorWorkPacket bridgeStatePacket = new RennedorWorkPacket(DeviceCommand.ConfigurationFixRam);
             var data = new byte[64];
             // The flags travel in byte 4 of a 64-byte payload, and every other byte is sent as
             // zero.
             data[4] = fixRam;
-            gainsWorkPacket.Data.AddRange(data);
+            bridgeStatePacket.Data.AddRange(data);
 
             RennedorPacketHeader header = null;
             List<byte> data1 = null;
@@ -1197,7 +1197,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                                             };
 
             protocolManager.WriteDeviceAndReadResponse(
-                gainsWorkPacket,
+                bridgeStatePacket,
                 expectedResponses,
                 ref header,
                 ref data1);
@@ -1245,10 +1245,10 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             BitSet(ref fixFlash, 2, blt5_6);
             BitSet(ref fixFlash, 3, blt7_8);
 
-            RennedorWorkPacket gainsWorkPacket = new RennedorWorkPacket(DeviceCommand.ConfigurationFixFlash);
+            RennedorWorkPacket bridgeStatePacket = new RennedorWorkPacket(DeviceCommand.ConfigurationFixFlash);
             var data = new byte[64];
             data[4] = fixFlash;
-            gainsWorkPacket.Data.AddRange(data);
+            bridgeStatePacket.Data.AddRange(data);
 
             RennedorPacketHeader header = null;
             List<byte> data1 = null;
@@ -1261,7 +1261,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                                             };
 
             protocolManager.WriteDeviceAndReadResponse(
-                gainsWorkPacket,
+                bridgeStatePacket,
                 expectedResponses,
                 ref header,
                 ref data1);
