@@ -119,15 +119,15 @@ namespace RALLAREX.SoundTools.Visuals
 
         /// <summary>
         /// A formatted label for one axis value. Values of 1000 or more are divided by 1000 and
-        /// given a "k", so 2000 becomes "2k". The value 10 gets " Hz" when IsYAxis is true, and 0
-        /// gets " dB".
+        /// given a "k", so 2000 becomes "2k". The value 10 gets " Hz" when isFrequencyAxis is true,
+        /// and 0 gets " dB".
         /// </summary>
         struct GridLabel
         {
             public readonly FormattedText ft;
             public readonly double value;
 
-            public GridLabel(double value, string format, bool IsYAxis)
+            public GridLabel(double value, string format, bool isFrequencyAxis)
             {
                 this.value = value;
                 string valueString = value.ToString(format);
@@ -137,7 +137,7 @@ namespace RALLAREX.SoundTools.Visuals
                 }
                 if (value == 10)
                 {
-                    if (IsYAxis)
+                    if (isFrequencyAxis)
                     {
                         valueString = value + " Hz";
                     }
@@ -193,11 +193,11 @@ namespace RALLAREX.SoundTools.Visuals
             // A label is drawn only if no earlier boundary lies strictly inside it. Boundaries of
             // every label, drawn or not, are recorded with 3 px padding. Earlier list entries
             // therefore win: the two ends first, then the multiples of 1, then of 2, and so on.
-            bool Intersects = beginEnds.All(num5 => num >= num5 || (num + label.ft.Width) <= num5);
+            bool fitsWithoutOverlap = beginEnds.All(boundary => num >= boundary || (num + label.ft.Width) <= boundary);
             beginEnds.Add(num - 3);
             beginEnds.Add(num + label.ft.Width + 3);
             
-            if (Intersects)
+            if (fitsWithoutOverlap)
             {
                 double x = mapping.ValueToPosition(label.value) * width;
                 dc.DrawText(label.ft,

@@ -306,14 +306,14 @@ namespace RALLAREX.SoundTools.Features.Advanced
 
         private void Publish(BiQuadFilter biQuad)
         {
-            float[] Impulses = new float[24000];
-            float[] Outputs = new float[24000];
+            float[] frequencies = new float[24000];
+            float[] responses = new float[24000];
 
-            float lFrequency = Impulses[0] = 10.0F;
+            float lFrequency = frequencies[0] = 10.0F;
 
-            for (int lIndex = 1; lIndex < 24000; lIndex++) Impulses[lIndex] = lFrequency = lFrequency + 1.0F;
+            for (int lIndex = 1; lIndex < 24000; lIndex++) frequencies[lIndex] = lFrequency = lFrequency + 1.0F;
 
-            biQuad.Transform(Impulses, Outputs);
+            biQuad.Transform(frequencies, responses);
         }
 
         /// <summary>
