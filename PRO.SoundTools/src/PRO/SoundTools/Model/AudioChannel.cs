@@ -997,7 +997,7 @@ namespace RALLAREX.SoundTools.Model
             // A negative alignment width in a composite format left-aligns and pads on the right.
             var paddingString = "{0," + (-1 * length).ToString() + "}";
             var textLeft = (text.Length > length) ? text.Substring(0, length) : text;
-            var centerString = String.Format("{0," + (((Int32)(length + textLeft.Length)) / 2).ToString() + "}", textLeft); 
+            var centerString = String.Format("{0," + ((length + textLeft.Length) / 2).ToString() + "}", textLeft); 
             string  paddedResult = String.Format(paddingString, centerString);
             return paddedResult;
         }

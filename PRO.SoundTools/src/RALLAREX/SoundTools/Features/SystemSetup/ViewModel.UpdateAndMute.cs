@@ -321,7 +321,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
 
             double distanceToWall;
             double distanceToCorner;
-            var distanceToChair = (double)this.RallarexSystemChannelLayout.AverageDistanceToChair;
+            var distanceToChair = this.RallarexSystemChannelLayout.AverageDistanceToChair;
 
             var attenuationPerDouble = 1.0;
             // A missing or non-numeric setting makes TryParse fail, and the factor then falls back
@@ -336,7 +336,7 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             this.FindSubDistance(out distanceToWall, out distanceToCorner, chanNumber);
 
             var speaker = GetSpeakerModel(model);
-            var modelSensitivity = (double)speaker.Sensitivity;
+            var modelSensitivity = speaker.Sensitivity;
 
             var sensitivityNormalization = 92.0;
             double.TryParse(GetSetting("sensitivityNormlization"), out sensitivityNormalization);
