@@ -327,9 +327,9 @@ namespace RALBEVAN.Communication
             Log(sendCommandMessage);
             NotifyProgressChanged(bytesSent, dataToWrite.Length);
             var chunKs = GetDataChunks(dataToWrite);
-            // TakeWhile stops at the first empty chunk or failed write, and runs lazily inside the
-            // foreach, so every write is followed by its own progress and sleep.
-            var succesfulChunks = chunKs.TakeWhile(chunk => chunk.Length != 0 && 0 != WriteData(chunk));
+            // TakeWhile stops at the first empty chunk or failed or short write, and runs lazily
+            // inside the foreach, so every write is followed by its own progress and sleep.
+            var succesfulChunks = chunKs.TakeWhile(chunk => chunk.Length != 0 && chunk.Length == WriteData(chunk));
             foreach (var chunk in succesfulChunks)
             {
                 bytesSent += (uint)chunk.Length;
@@ -339,8 +339,8 @@ namespace RALBEVAN.Communication
                 // their own, separately set wait.
                 Thread.Sleep(isFlashWrite ? _FlashWaitTime : _ChunkWaitTime);
             }
-            // True only when every byte was accepted; a short write counts the chunk's full
-            // length, so bytesSent tracks chunks sent rather than bytes confirmed.
+            // True only when every byte was accepted; a short write stops the send, so its chunk
+            // is not counted.
             return bytesSent == dataToWrite.Length;
         }
 

@@ -40,9 +40,16 @@ namespace FTD2XX_NET
         /// </summary>
         public static List<FT_DEVICE_INFO_NODE> Devices = DefaultDevices();
 
+        /// <summary>
+        /// The most bytes one Write takes before its write timeout; a test may lower it, Reset
+        /// restores it.
+        /// </summary>
+        public static int WriteLimit = int.MaxValue;
+
         public static void Reset()
         {
             Devices = DefaultDevices();
+            WriteLimit = int.MaxValue;
         }
 
         private static List<FT_DEVICE_INFO_NODE> DefaultDevices()
@@ -149,6 +156,7 @@ namespace FTD2XX_NET
         {
             lock (_replies)
             {
+                numBytesToWrite = System.Math.Min(numBytesToWrite, WriteLimit);
                 _received.AddRange(dataBuffer.Take(numBytesToWrite));
                 while (_received.Count >= 8 && _received.Count >= 8 + System.BitConverter.ToInt32(_received.ToArray(), 4))
                 {

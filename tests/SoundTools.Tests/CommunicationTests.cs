@@ -77,6 +77,19 @@ public class CommunicationTests : IDisposable
         Assert.Equal(0x0E, reply[4]);
     }
 
+    // The adapter takes only part of a chunk before its write timeout: the send stops there and
+    // fails.
+    [Fact]
+    public void AShortWriteFailsTheSend()
+    {
+        var port = new FTDI232(16, 0, 0);
+        Assert.True(port.ConnectToAmplifier(port.DeviceList[0]));
+        FTDI.WriteLimit = 12;
+        var sent = 0;
+        Assert.False(port.WriteToPort(new byte[40], false, n => sent += n));
+        Assert.Equal(10, sent);
+    }
+
     [Fact]
     public void DisplayStatusTellsWhetherTheLiveTextWasSaved()
     {
