@@ -218,13 +218,13 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
                         dspRegisterMap.TryAdd((ushort)GetRouteAddress(channelFrom, channelOut1), routeValuesString);
                     }
                     if (channelOut1 == 2)
-                        dspRegisterMap.TryAdd((ushort)GetRouteAddress(channelFrom, channelOut2), routeValuesString);
+                        dspRegisterMap.TryAdd((ushort)GetRouteAddress(channelFrom, channelOut1), routeValuesString);
                 }
 
                 if (channelFrom != channelOut2)
                 {
                     if (channelOut2 == 1)
-                        dspRegisterMap.TryAdd((ushort)GetRouteAddress(channelFrom, channelOut1), routeValuesString);
+                        dspRegisterMap.TryAdd((ushort)GetRouteAddress(channelFrom, channelOut2), routeValuesString);
                     if (channelOut2 == 2)
                         dspRegisterMap.TryAdd((ushort)GetRouteAddress(channelFrom, channelOut2), routeValuesString);
                 }
