@@ -874,11 +874,12 @@ namespace RALLAREX.SoundTools.Features.SystemSetup
             catch (Exception exc)
             {
                 // Any exception, including a settings parse failure, shows a modal error over the
-                // wizard view and then falls through to return true.
+                // wizard view and then returns false.
                 ErrorMessageWindow errorWindow = new ErrorMessageWindow(
                     "An error occured while writing to RALLAREX.  If this presists, please call customer support.",
                     _wizardView);
                 errorWindow.ShowDialog();
+                return false;
             }
 
             return true;
