@@ -1234,12 +1234,12 @@ namespace PRO.SoundTools.Model
         }
 
         /// <summary>
-        /// Returns the same value as ReadDisplayStatusThread: true when the device answered
+        /// The opposite of ReadDisplayStatusThread: false only when the device answered
         /// DeviceOutOfSync.
         /// </summary>
         public bool IsDisplayInSync()
         {
-            return ReadDisplayStatusThread();
+            return !ReadDisplayStatusThread();
         }
         #endregion
 
