@@ -82,8 +82,7 @@ public class CommunicationTests : IDisposable
     [Fact]
     public void AShortWriteFailsTheSend()
     {
-        var port = new FTDI232(16, 0, 0);
-        Assert.True(port.ConnectToAmplifier(port.DeviceList[0]));
+        var port = Connect().Device;
         FTDI.WriteLimit = 12;
         var sent = 0;
         Assert.False(port.WriteToPort(new byte[40], false, n => sent += n));
